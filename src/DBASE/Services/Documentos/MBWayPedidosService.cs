@@ -1,0 +1,18 @@
+using Faturacao.DBASE.Filters.Documentos;
+using Faturacao.DBASE.Models.Documentos;
+using InovarMais.Core.Cache;
+
+namespace Faturacao.DBASE.Services.Documentos
+{
+    public class MBWayPedidosService : BaseService
+    {
+        /// <summary>
+        /// Stores the payment request under the given user through the base Save, returning the
+        /// saved object.
+        /// </summary>
+        public MBWayPedidos SavePedido(MBWayPedidos p, string utilizador)
+        {
+            return this.Save<MBWayPedidos>(p, utilizador);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Faturacao.DBASE.Comercial;
+using Faturacao.DBASE.Models;
+
+namespace Faturacao.ExternalServices.Domain
+{
+    /// <summary>
+    /// Links a scheduled item, by its id, to the historical document created for it.
+    /// </summary>
+    public class AgendaDocumento
+    {
+        public int IdAgenda { get; set; }
+        public DBASE.Comercial.DocumentosHistorico Doc { get; set; }
+
+        public AgendaDocumento(int IdAgenda, DBASE.Comercial.DocumentosHistorico Doc)
+        {
+            this.IdAgenda = IdAgenda;
+            this.Doc = Doc;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using InovarMais.Core;
+using InovarMais.Core.SW.ExceptionsCustomizadas;
+using InovarMais.Core.SW.WebService.Enums;
+using RestSharp;
+
+namespace Faturacao.ExternalServices.WebServiceFaturacao.Produtos
+{
+    /// <summary>
+    /// Keeps its own reference to the access data it also passes to the base class.
+    /// </summary>
+    public class WsFaturacaoProdutos : ProdutosBase
+    {
+        AcessoServico DadosAcesso;
+        public WsFaturacaoProdutos(AcessoServico DadosAcesso)
+            : base(DadosAcesso)
+        {
+            this.DadosAcesso = DadosAcesso;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Faturacao.Services
+{
+    public partial class FaturacaoService
+    {
+    }
+}
