@@ -1,4 +1,3 @@
-using Faturacao.Classes.Documentos;
 using System.Collections.Generic;
 
 namespace Faturacao

@@ -1,14 +1,5 @@
 using System.Web;
-using Faturacao.Entities.Area;
-using Faturacao.AppCode.Net;
-using Faturacao.AppCode.Utils;
-using Faturacao.Entities.Base;
-using Faturacao.AppCode.Tables;
-using Faturacao.AppCode.Utils.Enums;
-using Faturacao.AppCode.Doc.Portugal;
 using ICSharpCode.SharpZipLib.Zip;
-using Faturacao.AppCode.Reports;
-using Faturacao.Entities.Base.Utils;
 using Newtonsoft.Json;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.ExternalServices.Domain;

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 #if UCGERAL
 using Faturacao.DAL;
 using Faturacao.DAL;
-using Fatwin.Integracao;
 
 #elif APPSERVICE
-using Faturacao.AppService.DAL;
-using Faturacao.AppService.Integracao;
 #endif
 
 using Newtonsoft.Json;

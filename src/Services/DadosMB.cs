@@ -1,11 +1,7 @@
 using Faturacao.API.V1;
-using Faturacao.APIs;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.GestaoSetup;
-using Faturacao.ExternalServices.Interfaces;
 using Faturacao.ExternalServices.WebServiceFaturacao.SIGE;
 using Faturacao.Helpers;
-using Faturacao.Models;
 using System;
 using System.Security.Cryptography;
 using System.Web;

@@ -1,8 +1,6 @@
 using Faturacao.API.V1;
 using Faturacao.DAL;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.QueryModels;
-using Faturacao.DBASE.Partials;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;

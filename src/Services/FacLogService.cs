@@ -1,7 +1,6 @@
 using Faturacao.API.V1;
 using Faturacao.API.V2;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Webservice;
 
 namespace Faturacao.Services
 {

@@ -5,31 +5,14 @@ using RestSharp;
 using RestSharp.Authenticators;
 using Faturacao.API.V1;
 using Faturacao.DBASE.Models.Agenda;
-using Faturacao.DBASE.Models.Aluno;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.Geral;
 using Faturacao.DBASE.Services.Agendas;
-using Faturacao.DBASE.Services.Alunos;
-using Faturacao.DBASE.Services.Configuracoes;
 using Faturacao.DBASE.Services.Documentos;
-using Faturacao.DBASE.Services.Faturacao;
-using Faturacao.DBASE.Services.Geral;
-using Faturacao.DBASE.Services.Recibos;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.WebServices;
-using Faturacao.ExternalServices.WebServiceFaturacao.Agendas;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using Faturacao.InovarMais.Core.Mensagem;
-using Faturacao.InovarMais.Core.Utils;
-using Faturacao.Settings;
-using Faturacao.App;
-using Faturacao.DBASE.Models.Origin;
-using Faturacao.Models;
 using InovarMais.Core.Utils;
-using Faturacao.DBASE.Entities;
-using Faturacao.Views;
 
 namespace Faturacao.Services
 {

@@ -8,7 +8,6 @@ using Faturacao.API.V1;
 using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Services.Agendas;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Domain.DadosFicheiroBanco;
 using Faturacao.Helpers;
 using CEPA = ManageExcel.CEPA;
 

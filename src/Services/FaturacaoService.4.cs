@@ -1,5 +1,4 @@
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.Documentos.FactoryMethod;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;

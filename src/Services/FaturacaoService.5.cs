@@ -1,8 +1,6 @@
 using Faturacao;
 using Faturacao.API.V1;
-using Faturacao.Authentication;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.ExtraModels;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;

@@ -1,16 +1,9 @@
-using Faturacao.DBASE.Helpers;
 using Faturacao.DBASE.Models;
 using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.Enumerados;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Domain.DadosFicheiroBanco;
-using Faturacao.ExternalServices.Domain.DadosFicheiroBanco.Mandato;
-using Faturacao.ExternalServices.Domain.DadosFicheiroBanco.Retorno;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using Faturacao.Helpers.DropboxHandler;
-using Faturacao.Helpers.Dtos;
 using InovarMais.Core;
 using System;
 using System.Collections.Generic;

@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using Faturacao.Models;
-using Faturacao.Extensions;
 using Faturacao.Helpers;
 using System.Web;
 using Faturacao.API.V1;
 using Faturacao.API.V2;
 
-using Faturacao.ExternalServices.GestaoSetup;
-using Faturacao.ExternalServices.NOVO;
 using Faturacao.ExternalServices.Domain;
 
 namespace Faturacao.Services

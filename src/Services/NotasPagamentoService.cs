@@ -1,17 +1,11 @@
 using Faturacao.DBASE;
-using Faturacao.DBASE.Helpers;
 using Faturacao.DBASE.Models;
 using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Models.Documentos;
 using Faturacao.DBASE.Models.Multibanco;
 using Faturacao.DBASE.Services.Agendas;
 using Faturacao.DBASE.Services.Documentos;
-using Faturacao.Domain;
-using Faturacao.ExternalServices.Services;
 using Faturacao.Helpers;
-using Faturacao.Helpers.FolderZip;
-using Faturacao.Helpers.PDF;
-using FT3DLL3;
 using PdfSharp.Pdf;
 using ServiceStack.Text;
 using System.Collections.Generic;
@@ -19,10 +13,7 @@ using System.Linq;
 using Faturacao.DBASE.Models.Documentos;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.DBASE.Services.Multibanco;
-using Faturacao.DBASE.Models.Core;
 using InovarMais.Core.Shared;
-using Faturacao.DBASE.Services.ProcessosDigitais;
-using Faturacao.Domain.ExportacoesAuto;
 
 namespace Faturacao.Services
 {

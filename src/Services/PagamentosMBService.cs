@@ -3,7 +3,6 @@ using Faturacao.API.V2;
 using Faturacao.ExternalServices.WebServiceFaturacao;
 using Faturacao.ExternalServices.WebServiceFaturacao.SIGE;
 using Faturacao.Helpers;
-using Faturacao.Models;
 using System.Web;
 
 

@@ -1,4 +1,3 @@
-using Faturacao.API.V1.ClasseDTO;
 using Faturacao.API.V2;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;

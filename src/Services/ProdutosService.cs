@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Faturacao.ExternalServices.BrateNixWS;
 using ICSharpCode.SharpZipLib.Zip;
 using Faturacao.API.V1;
 using ServiceStack.Text;

@@ -12,10 +12,7 @@ using InovarMais.Core.Extensions.Data;
 using Faturacao.Logs;
 using Faturacao.Services;
 using Faturacao.ExternalServices;
-using Faturacao.ExternalServices.Service;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.ServiceInterfaces;
-using Faturacao.Extensions.Collections;
 
 namespace Faturacao.API.V1
 {

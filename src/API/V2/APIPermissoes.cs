@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Faturacao.DAL;
 using SisoDb;
-using Faturacao.DBASE.QueryServices;
-using Faturacao.DBASE.Models.QueryModels;
-using Faturacao.DBASE.APIService;
 using Faturacao.DBASE.Models;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.DBASE.Models.RequisicaoModels;
 
 namespace Faturacao.API.V2
 {

@@ -4,11 +4,7 @@ using System.Reflection.Emit;
 using SisoDb;
 
 using ManageExcel;
-using ExcelOLEDB;
 
-using Faturacao.Objectos;
-using Faturacao.UserManage.Domain.Models;
-using Faturacao.Utilities;
 using Newtonsoft.Json;
 using Faturacao;
 using Faturacao.DAL;

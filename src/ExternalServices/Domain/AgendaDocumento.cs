@@ -1,4 +1,3 @@
-using Faturacao.DBASE.Comercial;
 using Faturacao.DBASE.Models;
 
 namespace Faturacao.ExternalServices.Domain

@@ -1,7 +1,6 @@
 using Faturacao.Helpers;
 using System;
 using System.Collections.Generic;
-using System.Linq.Dynamic;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ServiceStack.DataAnnotations;
-using Faturacao.ExternalServices.Util;
 
 namespace Faturacao.ExternalServices.Domain
 {

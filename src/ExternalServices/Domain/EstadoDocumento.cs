@@ -1,5 +1,4 @@
 using System;
-using Faturacao.ExternalServices.Util;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -3,9 +3,7 @@ using SisoDb.Specifications;
 using SisoDb.Dtc;
 using Faturacao.DBASE;
 using Faturacao.DBASE.Models;
-using Faturacao.ExternalServices.DAL.Repository.Comercial;
 using Faturacao.Helpers;
-using Faturacao.DBASE.Comercial;
 using System.Resources;
 
 namespace Faturacao.ExternalServices.Domain

@@ -1,9 +1,4 @@
-using Faturacao.ExternalServices.Domain.Multibanco;
 using Faturacao.Helpers;
-using Faturacao.Helpers.FolderZip;
-using Faturacao.Helpers.PDF;
-using Faturacao.Helpers.SAFT_PT.Models;
-using Faturacao.Helpers.SAFT_PT.Models.WorkingDocuments;
 using InovarMais.Core.Documents.Models;
 using PdfSharp.Pdf;
 using ServiceStack;

@@ -1,14 +1,10 @@
 using Faturacao.DBASE.Models;
 using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.Documentos.Ligacoes;
-using Faturacao.DBASE.Models.Documentos.Linhas;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Faturacao.Helpers.SAFT_PT.Models;
-using Faturacao.Helpers.SAFT_PT;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -1,4 +1,3 @@
-using Faturacao.Extensions;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
 using Newtonsoft.Json;

@@ -1,12 +1,9 @@
 using System;
 #if UCGERAL
-using Fatwin.DAL;
 #elif APPSERVICE
-using Fatwin.AppService.DAL;
 #endif
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
-using Fatwin.DAL;
 
 namespace Faturacao.DBASE.Models.Documentos
 {

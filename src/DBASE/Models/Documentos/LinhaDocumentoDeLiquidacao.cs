@@ -1,15 +1,11 @@
 using System;
 #if UCGERAL
 using Faturacao.DAL;
-using Fatwin;
 #elif APPSERVICE
-using Faturacao.AppService.DAL;
-using Fatwin.AppService;
 #endif
 using Newtonsoft.Json;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
-using Fatwin.DAL;
 
 
 namespace Faturacao.DBASE.Models.Documentos

@@ -1,4 +1,3 @@
-using Faturacao.DBASE.Models.Movimentos;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 using System;

@@ -1,4 +1,3 @@
-using Faturacao.DataBase.Models;
 using Faturacao.DBASE.Models.Cliente;
 using Faturacao.Helpers;
 using InovarMais.Core;

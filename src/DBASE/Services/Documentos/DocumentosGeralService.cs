@@ -6,15 +6,9 @@ using SisoDb.Dtos;
 using SisoDb.Linq;
 using Faturacao.DBASE.Models;
 using Faturacao.Helpers;
-using Faturacao.Helpers.Enum;
-using Faturacao.Helpers.Extensions;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Helpers;
-using Faturacao.ExternalServices.Resources;
-using Faturacao.Helpers.File;
 using Faturacao.DBASE.Models.Documentos;
-using Faturacao.DBASE.Models.Defenicoes;
 
 namespace Faturacao.DBASE.Services.Documentos
 {

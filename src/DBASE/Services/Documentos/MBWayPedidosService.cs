@@ -1,4 +1,3 @@
-using Faturacao.DBASE.Filters.Documentos;
 using Faturacao.DBASE.Models.Documentos;
 using InovarMais.Core.Cache;
 

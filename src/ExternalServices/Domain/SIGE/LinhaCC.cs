@@ -1,5 +1,4 @@
 using System;
-using Faturacao.ExternalServices.Util;
 using Faturacao.DBASE;
 
 namespace Faturacao.ExternalServices.Domain.SIGE

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
 using System.IO;
-using Faturacao.Entities.Base.Utils;
-using Faturacao.ExternalServices.Webservice;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
 {

@@ -2,7 +2,6 @@ using Faturacao.DBASE.Services.Cliente;
 using Faturacao.ExternalServices.WebServiceFaturacao.Clientes;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using RestSharp;
-using RestSharp.Contrib;
 using RestSharp.Validation;
 using System;
 using System.Collections.Generic;
@@ -13,8 +12,6 @@ using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.DBASE.Models.Cliente;
-using Validations;
-using com.primaverabss.classes.mod;
 using ServiceStack.Common;
 using Faturacao.DBASE.Services;
 

@@ -1,7 +1,5 @@
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
-using Helper;
-using Helpers;
 using RestSharp;
 using RestSharp.Authenticators;
 using ServiceStack.Text;

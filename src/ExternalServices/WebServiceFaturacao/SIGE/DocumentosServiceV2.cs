@@ -11,7 +11,6 @@ using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.DBASE;
 using Faturacao.DBASE.Services.Multibanco;
-using Faturacao.ExternalServices.WebServiceFaturacao.SIGE.DTOs;
 using Faturacao.API.V2;
 using Faturacao.DBASE.Services.Agendas;
 using InovarMais.Core;

@@ -10,10 +10,8 @@ using RestSharp.Authenticators;
 using Newtonsoft.Json;
 using IFTHENPAY;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Domain.Enums;
 using Faturacao.Helpers;
 using InovarMais.Core;
-using Faturacao.Domain;
 using InovarMais.Core.Shared;
 using Faturacao.Services;
 

@@ -1,6 +1,4 @@
-using Faturacao.Domain.Data;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.InovarWS;
 using Faturacao.ExternalServices.WebServiceFaturacao.Produtos;
 using Faturacao.Helpers;
 using RestSharp;
