@@ -9,6 +9,14 @@ namespace Faturacao
 {
     public class AcessoServico
     {
+        /// <summary>
+        /// Ids of the settings rows, by the kind of connection they hold.
+        /// </summary>
+        public enum TiposLigacao
+        {
+            AreaFinanceira = 1
+        }
+
         public int Id { get; set; }
         public string Secret { get; set; }
         public string WsUrl { get; set; }
@@ -290,6 +298,11 @@ namespace Faturacao
             ConfigTipoDoc td = TipoDocs.FirstOrDefault(x => x.TipoIdent == tipo && x.Ativo && x.Natureza == natureza);
             return (td == null) ? "" : td.CodTipoDoc;
         }        
+
+        public bool TemDadosAcesso()
+        {
+            return Faturacao.Helpers.Utils.TemDadosAcesso(this);
+        }
 
     }
 }

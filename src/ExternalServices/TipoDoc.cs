@@ -20,7 +20,8 @@ namespace Faturacao.ExternalServices
         FaturaAdiantamento,
         AutoLiquidacao,
         RegularizacaoContaCorrente,
-        RegularizacaoAdiantamento
+        RegularizacaoAdiantamento,
+        SemIdentificacao
     }
 
 }

@@ -8,6 +8,7 @@ using Faturacao.API.V1;
 using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Services.Agendas;
 using Faturacao.ExternalServices.Domain;
+using static Faturacao.ExternalServices.Domain.DadosFicheiroBanco;
 using Faturacao.Helpers;
 using CEPA = ManageExcel.CEPA;
 

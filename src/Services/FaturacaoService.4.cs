@@ -17,9 +17,8 @@ namespace Faturacao.Services
     /// connection (CnnIdent); every public entry point resolves access via
     /// TipoUtilizadorSite.FaturacaoGeral.
     /// </summary>
-    public class FaturacaoService
+    public partial class FaturacaoService
     {
-        public const string NIFBralaTor = "508958393";
 
         #region BralaTor
         /// <summary>

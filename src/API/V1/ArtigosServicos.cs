@@ -58,7 +58,7 @@ namespace Faturacao.API.V1
         {
             using (var Dbss = DAL.DB.GetSession())
             {
-                return Dbss.GetById<Faturacao.Objectos.Artigos>(IdProduto);
+                return Dbss.GetById<Faturacao.Artigos>(IdProduto);
             }
         }
 
@@ -68,7 +68,7 @@ namespace Faturacao.API.V1
             {
                 // When several items share a reference, only the first match is returned. When
                 // none match, the result is null.
-                return Dbss.Query<Faturacao.Objectos.Artigos>().Where(x => x.Referencia == referencia).FirstOrDefault();
+                return Dbss.Query<Faturacao.Artigos>().Where(x => x.Referencia == referencia).FirstOrDefault();
             }
         }
 
@@ -151,7 +151,7 @@ namespace Faturacao.API.V1
         {
             using (var Dbss = Faturacao.DAL.DB.GetSession())
             {
-                Dbss.Clear<Faturacao.Objectos.Artigos>();
+                Dbss.Clear<Faturacao.Artigos>();
             }
         }
 	}

@@ -10,19 +10,19 @@ namespace Faturacao.API.V2
 
         public FichSEPA(string identCnn) : base(identCnn) => this.CnnStr = identCnn;
 
-        public DAL.FicheiroSEPA Get(int id)
+        public FicheiroSEPA Get(int id)
         {
             using (var session = DB.GetSession())
             {
-                return session.GetById<DAL.FicheiroSEPA>(id);
+                return session.GetById<FicheiroSEPA>(id);
             }
         }
 
-        public List<DAL.FicheiroSEPA> Get()
+        public List<FicheiroSEPA> Get()
         {
             using (var session = DB.GetSession())
             {
-                return session.Query<DAL.FicheiroSEPA>().ToList();
+                return session.Query<FicheiroSEPA>().ToList();
             }
         }
 
@@ -44,11 +44,11 @@ namespace Faturacao.API.V2
         {
             using (var session = DB.GetSession())
             {
-                session.DeleteById<DAL.FicheiroSEPA>(IdFicheiro);
+                session.DeleteById<FicheiroSEPA>(IdFicheiro);
             }
         }
 
-        public DAL.FicheiroSEPA Save(DAL.FicheiroSEPA Dados)
+        public FicheiroSEPA Save(FicheiroSEPA Dados)
         {
             using (var session = DB.GetSession())
             {

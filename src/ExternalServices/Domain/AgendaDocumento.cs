@@ -8,9 +8,9 @@ namespace Faturacao.ExternalServices.Domain
     public class AgendaDocumento
     {
         public int IdAgenda { get; set; }
-        public DBASE.Comercial.DocumentosHistorico Doc { get; set; }
+        public DocumentosHistorico Doc { get; set; }
 
-        public AgendaDocumento(int IdAgenda, DBASE.Comercial.DocumentosHistorico Doc)
+        public AgendaDocumento(int IdAgenda, DocumentosHistorico Doc)
         {
             this.IdAgenda = IdAgenda;
             this.Doc = Doc;

@@ -62,4 +62,12 @@ namespace Faturacao.ExternalServices.Domain
         Plano,
         TabelaDesconto
     }
+
+    /// <summary>
+    /// The kind of site user, whose value is the id of the service access settings it works with.
+    /// </summary>
+    public enum TipoUtilizadorSite
+    {
+        FaturacaoGeral = 1
+    }
 }

@@ -44,7 +44,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
             return Service.ImprimirDocumentos(idDocumento, tipoDocumento, A5, ComLogotipo, IBAN, connIdent, IdVia, taxaEuroMetical, ref Msg, nifEnt);
         }
 
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
         {
             return Service.ImprimirRecibo(Rec, A5, ComLogotipo, IdVia);
         }
@@ -114,7 +114,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
             return Service.ImprimirListaDocumentosVendaS(LstDocs, IdVia, A5, ComLogotipo, IBAN, cnnIdent, txaEuroMetical);
         }
 
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             return Service.ImprimirListaDocumentosRecibo(LstDocs, IdVia, A5, ComLogotipo);
         }
