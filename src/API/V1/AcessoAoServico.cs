@@ -80,7 +80,7 @@ namespace Faturacao.API.V1
                 // Clears both caches so the next Get reloads the record and runs the document-type
                 // check again.
                 AcessoAoServico.Acess = null;
-                SeriesDocs._tipoDocGalmelio_SIGE = null;
+                SeriesDocs._tipoDocInovar_SIGE = null;
                 return Dados.Id;
             }
         }
@@ -105,11 +105,11 @@ namespace Faturacao.API.V1
                 return;
 
             // Accounts with their own setup keep their document types exactly as configured.
-            if (FaturacaoService.UsaGalmelioSIGE(Ac.Nif) || Ac.Nif == "600063500")//utilizador com configuração própria: não cria as configurações
+            if (FaturacaoService.UsaInovarSIGE(Ac.Nif) || Ac.Nif == "600063500")//utilizador com configuração própria: não cria as configurações
                 return;
 
             var logServico = new LogsService();
-            var codigoDocLog = "Galmelio_ATv1";
+            var codigoDocLog = "Inovar_ATv1";
 
             // A generic log entry with this code marks the defaults as already applied; when it
             // exists, nothing is checked or added.
