@@ -1,7 +1,6 @@
 using Faturacao.API.V1;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
-using InovarMais.Core.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

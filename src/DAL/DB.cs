@@ -60,7 +60,7 @@ namespace Faturacao.DAL
                 var factory = new SQL2005ComTimeout();
                 factory.TimeOut = 60;
 
-                var connectionInfo = new Sql2005ConnectionInfo(SQL.GetConnectionString(BdItem.Faturacao));
+                var connectionInfo = new Sql2005ConnectionInfo(SQL.GetConnectionString(BdItem.BD_SIGF_PROD));
                 DB.Connection = new Sql2005DbFactory().CreateDatabase(connectionInfo, factory);
 
                 DB.Connection.InitializeExisting();

@@ -4,7 +4,6 @@ using Faturacao.DBASE.Models;
 using InovarMais.Core;
 using System.Data;
 using InovarMais.Core.Shared;
-using InovarMais.Core.Interface;
 
 namespace Faturacao.DBASE
 {

@@ -12,7 +12,6 @@ using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using InovarMais.Core.Utils;
 
 namespace Faturacao.Services
 {

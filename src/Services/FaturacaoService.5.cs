@@ -10,7 +10,6 @@ using Faturacao.Helpers;
 using Faturacao.Logs;
 using Faturacao.Logs.Models;
 using InovarMais.Core;
-using InovarMais.Core.Extensions;
 using InovarMais.Core.Extensions.Data;
 using InovarMais.Core.Shared;
 using Newtonsoft.Json;

@@ -2,6 +2,7 @@ using Faturacao.API.V2;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
 using InovarMais.Core;
+using InovarMais.Core.Extensions.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

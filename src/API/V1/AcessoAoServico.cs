@@ -6,7 +6,6 @@ using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Logs;
 using Faturacao.Services;
 using SisoDb;
-using SisoDb.Dynamic;
 using System.Collections.Generic;
 using System.Web;
 

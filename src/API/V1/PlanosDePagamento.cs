@@ -4,7 +4,6 @@ using System.Linq;
 using SisoDb;
 using System.Data;
 using Faturacao.Helpers;
-using SisoDb.Sql2005.Serialization;
 using Faturacao.Logs;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.DBASE.Models.Agenda;

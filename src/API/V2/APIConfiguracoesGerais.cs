@@ -1,7 +1,6 @@
 using System.Linq;
 using Faturacao.ExternalServices.Domain;
 using SisoDb;
-using SisoDb.Linq;
 using Faturacao.DAL;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Faturacao.ExternalServices.Domain;
 using SisoDb;
-using SisoDb.Linq;
 using Faturacao.DAL;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using Faturacao.API.V2;
 using Faturacao.DAL;
 using SisoDb;
-using SisoDb.Dynamic;
 using SisoDb.Querying;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
 using InovarMais.Core;
 using InovarMais.Core.Extensions.Data;
-using InovarMais.Core.Result;
 using Faturacao.DAL;
 using Faturacao.API.V1;
 

@@ -1,4 +1,3 @@
-using SisoDb.PetaPoco;
 
 namespace Faturacao.DAL.Migrations
 {

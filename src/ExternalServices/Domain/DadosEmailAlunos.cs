@@ -1,5 +1,4 @@
 using ServiceStack.DataAnnotations;
-using ServiceStack.Model;
 using ServiceStack.Text;
 using MilaLia.Core;
 

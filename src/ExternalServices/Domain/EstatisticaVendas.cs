@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SisoDb.Specifications;
-using SisoDb.Dtc;
 using Faturacao.DBASE;
 using Faturacao.DBASE.Models;
 using Faturacao.Helpers;

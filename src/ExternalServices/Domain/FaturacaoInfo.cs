@@ -1,5 +1,4 @@
 using Faturacao.Helpers;
-using InovarMais.Core.Documents.Models;
 using PdfSharp.Pdf;
 using ServiceStack;
 using System.Collections.Generic;

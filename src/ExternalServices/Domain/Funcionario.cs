@@ -1,6 +1,5 @@
 using MilaLia.Core;
 using ServiceStack.DataAnnotations;
-using ServiceStack.Model;
 using ServiceStack.Text;
 
 namespace Faturacao.ExternalServices.Domain

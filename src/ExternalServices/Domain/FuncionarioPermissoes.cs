@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ServiceStack.DataAnnotations;
-using ServiceStack.Model;
 using ServiceStack.Text;
 using MilaLia.Core;
 

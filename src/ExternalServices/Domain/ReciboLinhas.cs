@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MilaLia.Core;
 using ServiceStack.DataAnnotations;
-using ServiceStack.Model;
 using ServiceStack.Text;
 using Faturacao.DBASE.Models.Documentos;
 

@@ -1,6 +1,5 @@
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
-using SisoDb.DataAnnotations;
 using System;
 using Faturacao.DBASE.Models;
 using ServiceStack.DataAnnotations;

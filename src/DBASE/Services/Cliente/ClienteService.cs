@@ -2,7 +2,6 @@ using Faturacao.DBASE.Models.Cliente;
 using Faturacao.Helpers;
 using InovarMais.Core;
 using InovarMais.Core.Extensions.Data;
-using InovarMais.Core.Extensions.System;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;

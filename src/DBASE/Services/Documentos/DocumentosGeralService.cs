@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SisoDb;
-using SisoDb.Dtos;
-using SisoDb.Linq;
 using Faturacao.DBASE.Models;
 using Faturacao.Helpers;
 using Faturacao.ExternalServices;

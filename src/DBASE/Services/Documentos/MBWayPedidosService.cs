@@ -1,5 +1,4 @@
 using Faturacao.DBASE.Models.Documentos;
-using InovarMais.Core.Cache;
 
 namespace Faturacao.DBASE.Services.Documentos
 {

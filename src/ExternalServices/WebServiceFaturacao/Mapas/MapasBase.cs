@@ -1,4 +1,3 @@
-using InovarMais.Core.Extensions;
 using System;
 using System.Collections.Generic;
 
