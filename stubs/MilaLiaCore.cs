@@ -8,8 +8,7 @@ namespace MilaLia.Core.Shared
     /// <summary>The databases of the suite.</summary>
     public enum BdItem
     {
-        BD_SIGF_PROD,
-        Faturacao
+        BD_SIGF_PROD
     }
 }
 

@@ -308,7 +308,7 @@ namespace Faturacao.Services
                 return;
 
             // The connection comes from the application configuration, not from dadosAcesso.
-            var CnnIdent = SQL.GetConnectionString(BdItem.Faturacao);
+            var CnnIdent = SQL.GetConnectionString(BdItem.BD_SIGF_PROD);
 
             var hoje = DateTime.Now;
 
