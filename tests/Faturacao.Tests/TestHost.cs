@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using Faturacao.DBASE;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+// The connection strings and the document store are process-wide, as in the host: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Faturacao.Tests
+{
+    /// <summary>The host's part for the tests: one SQLite database made from src/DAL/Schema.sql, every connection set.</summary>
+    public static class TestHost
+    {
+        class HostApi : API.API
+        {
+            public HostApi(string identCnn) : base(identCnn) { }
+        }
+
+        static readonly Lazy<string> shared = new Lazy<string>(() =>
+        {
+            var cnn = NewDatabase();
+            foreach (InovarMais.Core.Shared.BdItem bd in Enum.GetValues(typeof(InovarMais.Core.Shared.BdItem)))
+                InovarMais.Core.SQL.SetConnectionString(bd, cnn);
+            BaseService.CheckConnection(cnn);
+            new HostApi(cnn);
+            return cnn;
+        });
+
+        /// <summary>The shared database, set up on first use as the host does.</summary>
+        public static string Cnn => shared.Value;
+
+        /// <summary>Builds an API object as the host does (runs the set-up when it is due).</summary>
+        public static void ConstructApi(string cnn) => new HostApi(cnn);
+
+        /// <summary>A new SQLite database made from src/DAL/Schema.sql; returns its connection string.</summary>
+        public static string NewDatabase()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "src", "DAL", "Schema.sql"))) dir = Path.GetDirectoryName(dir);
+            var cnn = "Data Source=" + Path.Combine(Path.GetTempPath(), "fat-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var db = new SqliteConnection(cnn))
+            {
+                db.Open();
+                var cmd = db.CreateCommand();
+                cmd.CommandText = File.ReadAllText(Path.Combine(dir, "src", "DAL", "Schema.sql"));
+                cmd.ExecuteNonQuery();
+            }
+            return cnn;
+        }
+    }
+}
