@@ -17,6 +17,10 @@ namespace Faturacao
         public string MsgParaMapas { get; set; }
         public bool EscondeDadosEmpresaMapa { get; set; }
         public bool MostraDebitoMapa { get; set; }
+        /// <summary>
+        /// The kind of the document type (TipoIdent).
+        /// </summary>
+        public TipoDoc TipoDoc { get { return TipoIdent; } }
 
         #region Construtores
         /// <summary>

@@ -106,6 +106,12 @@ namespace ServiceStack.OrmLite
             return Read<T>(db, "", null);
         }
 
+        /// <summary>Reads the table and keeps the rows the predicate accepts.</summary>
+        public static List<T> Select<T>(this IDbConnection db, System.Linq.Expressions.Expression<Func<T, bool>> predicate)
+        {
+            return Read<T>(db, "", null).Where(predicate.Compile()).ToList();
+        }
+
         public static T GetById<T>(this IDbConnection db, object id)
         {
             var def = ModelDefinition<T>.Definition;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using ServiceStack.OrmLite;
 using Faturacao.DBASE.Models;
 using InovarMais.Core;
@@ -37,6 +39,22 @@ namespace Faturacao.DBASE
                 var lstItens = db.Select<T>();
 
                 return lstItens;
+            }
+        }
+
+        protected T Get<T>(int id) where T : BaseModel
+        {
+            using (IDbConnection db = DBFactory.Open())
+            {
+                return db.GetById<T>(id);
+            }
+        }
+
+        protected List<T> Get<T>(Expression<Func<T, bool>> predicate) where T : BaseModel
+        {
+            using (IDbConnection db = DBFactory.Open())
+            {
+                return db.Select(predicate);
             }
         }
 

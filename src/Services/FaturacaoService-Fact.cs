@@ -157,7 +157,7 @@ namespace Faturacao.Services
         {
             string serieRetono = "";
             // Returns an empty series when the document type is not configured.
-            ConfigTipoDoc tipoDoc = Ac.TipoDocs.Find(x => x.TipoDoc == tipoDocumento);
+            ConfigTipoDoc tipoDoc = Ac.TipoDocs.Find(x => x.CodTipoDoc == tipoDocumento);
             if (tipoDoc != null)
                 serieRetono = tipoDoc.SeriePorDefeito;
             return serieRetono;

@@ -143,7 +143,14 @@ namespace Faturacao.Services
             return res;
         }
 
-
+        /// <summary>
+        /// As the form below, for a document that comes with no school year, class or payment-note mark (a document
+        /// recovered for an agenda).
+        /// </summary>
+        public void GravaDocumentoVendaNaAgenda(Faturacao.ExternalServices.Domain.DocumentosHistorico Doc, int IdAgenda, AcessoServico DadosAcesso, string CnnIdent, string Utilizador, int IdAluno)
+        {
+            GravaDocumentoVendaNaAgenda(Doc, IdAgenda, DadosAcesso, CnnIdent, Utilizador, IdAluno, "", "", false);
+        }
 
         /// <summary>
         /// Caso nao exista o doc de Venda, insere. 

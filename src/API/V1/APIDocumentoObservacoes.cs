@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
-using ManageExcel;
 using SisoDb;
 using Faturacao;
 using Newtonsoft.Json;

@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Reflection.Emit;
 using SisoDb;
 
-using ManageExcel;
 
 using Newtonsoft.Json;
 using Faturacao;
@@ -70,6 +69,14 @@ namespace Faturacao.API.V1
                 // none match, the result is null.
                 return Dbss.Query<Faturacao.Artigos>().Where(x => x.Referencia == referencia).FirstOrDefault();
             }
+        }
+
+        /// <summary>
+        /// Of the given products, the ids of those annulled.
+        /// </summary>
+        public List<int> GetLstIdsProdutosAnuladosDaLista(List<int> LstIdsProdutos)
+        {
+            return Get(false).FindAll(x => x.Anulado && LstIdsProdutos.Contains(x.Id)).Select(x => x.Id).ToList();
         }
 
         public Dictionary<int, Artigos> GetDcArtigos(Boolean ApenasAtivos)

@@ -131,6 +131,19 @@ namespace Faturacao.API.V1
             }
         }
 
+        public List<PlanoPagamento> GetPorIds(List<int> LstIdsPlanos)
+        {
+            return this.Get().FindAll(x => LstIdsPlanos.Contains(x.Id));
+        }
+
+        /// <summary>
+        /// True when some payment plan has a line with the product.
+        /// </summary>
+        public bool ExitePlanosComProduto(int IdProduto)
+        {
+            return this.Get().Exists(x => x.LinhasPlano != null && x.LinhasPlano.Exists(l => l.IdProduto == IdProduto));
+        }
+
         public List<PlanoPagamento> GetAtivos(bool Ativos)
         {
             using (var session = DAL.DB.GetSession())

@@ -24,6 +24,10 @@ namespace Faturacao.ExternalServices.Domain
         public Faturacao.DBASE.Models.Documentos.IdentDocumento IdentDoc { get; set; }
         public System.Collections.Generic.List<Faturacao.ExternalServices.Domain.LinhaPendentes> ListaPen { get; set; }
         public bool Incobravel { get; set; }
+        /// <summary>
+        /// The document's id: IdDoc, or the id of IdentDoc when the line was built from a stored document.
+        /// </summary>
+        public string Id { get { return !string.IsNullOrEmpty(IdDoc) ? IdDoc : IdentDoc?.IDdoc; } }
 
         /// <summary>
         /// Parameterless form lets serializers and binders fill properties after construction.

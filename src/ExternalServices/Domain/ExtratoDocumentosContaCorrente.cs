@@ -53,6 +53,7 @@ namespace Faturacao.ExternalServices.Domain
         public string TipoDoc { get => _tipodoc; set => _tipodoc = value; }
         
         public string Serie { get => _serie; set => _serie = value; }
+        public string IdSerie { get => _serie; }
         public int Numero { get => _numero; set => _numero = value; }
         public string NomeCliente { get => _nomeCliente; set => _nomeCliente = value; }
         public string ModoPag { get => _modoPag; set => _modoPag = value; }

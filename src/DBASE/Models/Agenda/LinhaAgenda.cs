@@ -180,6 +180,11 @@ namespace Faturacao.DBASE.Models.Agenda
         /// </summary>
         [Default(typeof(Boolean), "0")]
         public bool QuantVariavel { get; set; }
+        /// <summary>
+        /// IdAgenda: the agenda of the line (AgendaID), not a column of its own
+        /// </summary>
+        [Ignore]
+        public Int32 IdAgenda { get { return AgendaID; } }
 
         /// <summary>
         /// Every new line gets its own IdLinha GUID, so it is distinct even before it has a

@@ -2,6 +2,7 @@ using Faturacao.DBASE.Models.Multibanco;
 using Faturacao.ExternalServices.Multibanco;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Faturacao.DBASE.Services.Multibanco
 {
@@ -56,6 +57,25 @@ namespace Faturacao.DBASE.Services.Multibanco
 
             return service;
         }
+        /// <summary>
+        /// The configuration marked active, or null.
+        /// </summary>
+        public ConfigMultibanco GetConfiguracaoAtiva()
+        {
+            return Get<ConfigMultibanco>(x => x.Ativo).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The stored configuration object of type T (found by its class name), or null when none is stored.
+        /// </summary>
+        public T GetConfiguracao<T>() where T : class
+        {
+            string classname = typeof(T).Name;
+            ConfigMultibanco conf = Get<ConfigMultibanco>(x => x.Classname == classname).FirstOrDefault();
+            if (conf == null || string.IsNullOrEmpty(conf.JsonModel)) return null;
+            return ServiceStack.Text.JsonSerializer.DeserializeFromString<T>(conf.JsonModel);
+        }
+
         #region Funções Auxiliares
         /// <summary>
         /// Função que irá buscar o dictionário com os serviços multibanco
