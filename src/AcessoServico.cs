@@ -152,6 +152,13 @@ namespace Faturacao
         }
 
         /// <summary>
+        /// A record with only its id, every text empty (as the constructor below with empty values).
+        /// </summary>
+        public AcessoServico(int Id) : this(Id, "", "", "", false, false)
+        {
+        }
+
+        /// <summary>
         /// Defaults differ from the other constructor: here EnviaEmailRespDoc and GeraCobrancaDD
         /// start true, while the parameterised constructor leaves them false.
         /// </summary>

@@ -41,7 +41,7 @@ namespace Faturacao.Helpers
         /// <summary>
         /// The number the text holds, or 0 when it holds none.
         /// </summary>
-        public static long TryLong(string Valor)
+        public static long TryLong(this string Valor)
         {
             long ret;
             return long.TryParse((Valor ?? "").Trim(), out ret) ? ret : 0;
@@ -67,7 +67,7 @@ namespace Faturacao.Helpers
             return ret;
         }
 
-        public static bool IsNumeric(string Valor)
+        public static bool IsNumeric(this string Valor)
         {
             decimal d;
             return !string.IsNullOrWhiteSpace(Valor) && decimal.TryParse(Valor, NumberStyles.Number, CultureInfo.CurrentCulture, out d);
