@@ -16,5 +16,33 @@ namespace Faturacao.Properties
                 return defaultInstance;
             }
         }
+
+        [UserScopedSetting()]
+        [DefaultSettingValue("https://acessos.example/portugal")]
+        public string UrlAcessoSIGE
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoSIGE"]));
+            }
+            set
+            {
+                this["UrlAcessoSIGE"] = value;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DefaultSettingValue("https://faturacao.milalia.com/portugal")]
+        public string UrlAcessoPrimavera
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoPrimavera"]));
+            }
+            set
+            {
+                this["UrlAcessoPrimavera"] = value;
+            }
+        }
     }
 }

@@ -39,17 +39,17 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
         /// Prints by document id and type instead of a full Documento. Here nifEnt comes last,
         /// after the ref Msg, unlike the other overload's parameter order.
         /// </summary>
-        public byte[] ImprimirDocumentos(string idDocumento, string tipoDocumento, bool A5, bool ComLogotipo, string IBAN, string connIdent, int IdVia, double taxaEuroMetical, ref string Msg, string nifEnt)
+        public byte[] ImprimirDocumentos(string idDocumento, string tipoDocumento, bool A5, bool ComLogotipo, string IBAN, string connIdent, int IdVia, double taxaEuroMetical, ref string Msg, string nifEnt = "")
         {
             return Service.ImprimirDocumentos(idDocumento, tipoDocumento, A5, ComLogotipo, IBAN, connIdent, IdVia, taxaEuroMetical, ref Msg, nifEnt);
         }
 
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
         {
             return Service.ImprimirRecibo(Rec, A5, ComLogotipo, IdVia);
         }
 
-        public byte[] ImprimirRecibo(string idDoc, bool A5, bool ComLogotipo, string tipoDoc, int IdVia, string nifEnt)
+        public byte[] ImprimirRecibo(string idDoc, bool A5, bool ComLogotipo, string tipoDoc, int IdVia, string nifEnt = "")
         {
             return Service.ImprimirRecibo(idDoc, A5, ComLogotipo, tipoDoc, IdVia, nifEnt);
         }
@@ -114,7 +114,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
             return Service.ImprimirListaDocumentosVendaS(LstDocs, IdVia, A5, ComLogotipo, IBAN, cnnIdent, txaEuroMetical);
         }
 
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             return Service.ImprimirListaDocumentosRecibo(LstDocs, IdVia, A5, ComLogotipo);
         }
@@ -129,7 +129,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
             return Service.GetDadosDocumento(CodTipoDoc, Serie, Numero, out Msg);
         }
 
-        public List<ExtratoDocumentosContaCorrente> GetExtratoDocumentosContaCorrente(string NIF, DateTime DataInicio, DateTime DataFim, out string Msg, bool ignoraDetalhesLiq, bool incluirProForma)
+        public List<ExtratoDocumentosContaCorrente> GetExtratoDocumentosContaCorrente(string NIF, DateTime DataInicio, DateTime DataFim, out string Msg, bool ignoraDetalhesLiq, bool incluirProForma = false)
         {
             return Service.GetExtratoDocumentosContaCorrente(NIF, DataInicio, DataFim, out Msg, ignoraDetalhesLiq, incluirProForma);
         }

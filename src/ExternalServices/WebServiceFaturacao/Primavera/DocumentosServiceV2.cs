@@ -665,7 +665,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// This overload unpacks the receipt and prints it. It is also used for batch receipt
         /// printing.
         /// </summary>
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
         {
             return ImprimirRecibo(Rec.Id, A5, ComLogotipo, Rec.TipoDoc, IdVia, Rec.NifEntidade);
         }
@@ -1279,7 +1279,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// <summary>
         /// Envia Lista de documentos e cria um stream de imagens binárias com documentos de IdVia por documento
         /// </summary>
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             var lstStream = new List<Stream>();
 

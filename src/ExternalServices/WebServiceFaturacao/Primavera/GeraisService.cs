@@ -14,7 +14,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
     /// </summary>
     public class GeraisService : IGerais
     {
-        private const string _URL_ACESSO = "https://faturacao.milalia.com/portugal";
+        private static string _URL_ACESSO => Properties.Settings.Default.UrlAcessoPrimavera;
         private const string _REC_KEY = "<REC_KEY>";
         AcessoServico _dadosAcesso;
 

@@ -182,7 +182,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
         }
 
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia)
         {
             return ImprimirRecibo(Rec.Id, A5, ComLogotipo, Rec.TipoDoc, IdVia, Rec.NifEntidade);
         }
@@ -853,7 +853,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             return retorno;
         }
 
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             List<Stream> retorno = new List<Stream>();
             foreach (var item in LstDocs)

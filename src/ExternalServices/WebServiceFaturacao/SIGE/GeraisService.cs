@@ -11,7 +11,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 {
     public class GeraisService : IGerais
     {
-        private const string _URL_ACESSO = "https://acessos.example/portugal";
+        private static string _URL_ACESSO => Properties.Settings.Default.UrlAcessoSIGE;
 
         private AcessoServico _dadosAcesso;
 
