@@ -64,12 +64,12 @@ namespace Faturacao.ExternalServices.Domain
                     cCorrente = new ContaCorrente();
                     cCorrente.Documento = x.Documento;
                     cCorrente.DataDoc = x.DataDoc;
-                    cCorrente.Credito = x.Credito;
-                    cCorrente.Debito = x.Debito;
+                    cCorrente.Credito = (double)x.Credito;
+                    cCorrente.Debito = (double)x.Debito;
                     cCorrente.IdDoc = x.IdDoc;
                     cCorrente.NifCliente = x1.LinhaCabecalho.NifCliente;
                     cCorrente.Numero = x.Numero;
-                    cCorrente.Saldo = x.Saldo;
+                    cCorrente.Saldo = (double)x.Saldo;
                     cCorrente.Serie = x.Serie;
                     cCorrente.TipoDoc = x.TipoDoc;
                     cCorrente.NomeCliente = x1.LinhaCabecalho.NomeCliente;

@@ -137,7 +137,7 @@ namespace Faturacao.ExternalServices.Domain
 			this.TipoDataFiltrar =  TipoDataFiltrar;
         }
 
-        public DadosFiltro(List<string> LstEntidades, bool IgnorarLstEntidades, List<string> TiposDoc, List<string> LstIdsDoc)
+        public DadosFiltro(List<string> LstEntidades, bool IgnorarLstEntidades, List<string> TiposDoc, List<string> LstIdsDoc = null)
         {
             this.LstEntidades = LstEntidades;
             this.DataInicio = new DateTime(2000, 1, 1);

@@ -583,15 +583,15 @@ namespace Faturacao.ExternalServices.Domain
             //Create the Obj to send to SIGE
             bool isFatRec = false, isNotaCredito = false;
             //Verify if is Invoice or Credit Note
-            Faturacao.ExternalServices.Domain.ConfigTipoDoc tipoDoc = dadosAcesso.TipoDocs
+            Faturacao.ConfigTipoDoc tipoDoc = dadosAcesso.TipoDocs
                 .Find(x => x.CodTipoDoc == this.TipoDocumento);
             // A type code not found in the configured types leaves both flags false, so the
             // document is sent as a plain invoice.
             if (tipoDoc != null)
             {
-                if (tipoDoc.TipoIdent == Faturacao.ExternalServices.Domain.TipoDoc.FaturaRecibo)
+                if (tipoDoc.TipoIdent == Faturacao.ExternalServices.TipoDoc.FaturaRecibo)
                     isFatRec = true;
-                else if (tipoDoc.TipoIdent == Faturacao.ExternalServices.Domain.TipoDoc.NotaCredito)
+                else if (tipoDoc.TipoIdent == Faturacao.ExternalServices.TipoDoc.NotaCredito)
                     isNotaCredito = true;
             }
 

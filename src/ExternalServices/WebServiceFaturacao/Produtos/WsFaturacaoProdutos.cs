@@ -1,6 +1,4 @@
 using InovarMais.Core;
-using InovarMais.Core.SW.ExceptionsCustomizadas;
-using InovarMais.Core.SW.WebService.Enums;
 using RestSharp;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.Produtos

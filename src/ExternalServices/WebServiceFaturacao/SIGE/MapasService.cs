@@ -235,7 +235,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             List<string> tiposDocs = _dadosAcesso.GetTiposDocsRecibos().ToList();
 
             var dados = new DadosFiltro(new List<string>(), dataInicio, dataFim,
-                true, tiposDocs,pesquisaPor: DadosFiltro.DataPesquisa.DataDoc);
+                true, tiposDocs, null, DadosFiltro.DataPesquisa.DataDoc);
 
             List<DocumentosHistorico> docs = service.GetDocumentosHistorico(ref Msg, dados);
             if (docs.Count == 0)
