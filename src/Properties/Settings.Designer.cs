@@ -17,7 +17,8 @@ namespace Faturacao.Properties
             }
         }
 
-        [UserScopedSetting()]
+        // Invoicing services' access check (SIGE and ERP): runs and tests point these at the stand-in.
+        [ApplicationScopedSetting()]
         [DefaultSettingValue("https://acessos.example/portugal")]
         public string UrlAcessoSIGE
         {
@@ -25,23 +26,15 @@ namespace Faturacao.Properties
             {
                 return ((string)(this["UrlAcessoSIGE"]));
             }
-            set
-            {
-                this["UrlAcessoSIGE"] = value;
-            }
         }
 
-        [UserScopedSetting()]
+        [ApplicationScopedSetting()]
         [DefaultSettingValue("https://faturacao.milalia.com/portugal")]
         public string UrlAcessoPrimavera
         {
             get
             {
                 return ((string)(this["UrlAcessoPrimavera"]));
-            }
-            set
-            {
-                this["UrlAcessoPrimavera"] = value;
             }
         }
     }
