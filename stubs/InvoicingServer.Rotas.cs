@@ -102,7 +102,7 @@ namespace Stubs
                 new JObject { ["Referencia"] = S(d, "DescricaoDoc"), ["Descricao"] = S(d, "Cliente.Nome"), ["ValorOrig"] = Num(d, "TotalDocumento"),
                     ["ValorRecebido"] = Num(d, "TotalDocumento") - Num(d, "ValorPendente"), ["ValorPendente"] = Num(d, "ValorPendente"),
                     ["NumContribuinte"] = S(d, "Cliente.Nif"), ["Entidade"] = S(d, "Cliente.CodEntidade"), ["Iddoc"] = S(d, "IDdoc") })));
-            R("GET", M + "MapaIVA", Env.ServerRequest, p => MapaIva(Docs(d => NoPeriodo(d, p.H("DataInicio"), p.H("DataFim")) && !d.Value<bool>("Anulado"))));
+            R("GET", M + "MapaIVA", Env.ServerRequest, p => MapaIva(Docs(d => NoPeriodo(d, p.H("DataInicio"), p.H("DataFim")) && d.Value<bool?>("Anulado") != true && d["Liquida"] == null)));
 
             // ---- documents (ERP) ----
             foreach (var tipo in new[] { "FA", "FR", "NC", "ND", "FP" })
@@ -355,7 +355,7 @@ namespace Stubs
             d["Numero"] = Docs(x => Igual(x, "TipoDocumento", tipoDoc) && Igual(x, "Serie", serie)).Select(x => Int(S(x, "Numero"))).DefaultIfEmpty(0).Max() + 1;
             d["DescricaoDoc"] = tipoDoc + " " + serie + "/" + S(d, "Numero");
             d["DataGravacao"] = DateTime.Now;
-            d["ValorPendente"] = tipo == "FR" || tipo == "FP" ? 0 : Num(d, "TotalDocumento");
+            d["ValorPendente"] = tipo == "FR" || tipo == "FP" || d["Liquida"] != null ? 0 : Num(d, "TotalDocumento");
             if (tipo == "FR")
                 d["DocLiquidacao"] = new JObject { ["TipoDocumento"] = "AUL", ["Serie"] = serie, ["Numero"] = d["Numero"], ["DataDoc"] = d["DataDoc"],
                     ["IDdoc"] = d["IDdoc"], ["DescricaoDoc"] = "AUL " + serie + "/" + S(d, "Numero"), ["TotalDocumento"] = d["TotalDocumento"] };
@@ -451,6 +451,7 @@ namespace Stubs
                 ["DocumentoID"] = d["DocumentoID"], ["DescricaoDocumento"] = S(serie, "CodigoDocumento") + " " + S(serie, "Sigla") + "/" + S(d, "Numero"),
                 ["CodigoTerceiro"] = S(cli, "Codigo"), ["CodigoTipoDocumento"] = S(serie, "CodigoDocumento"), ["Num"] = d["Numero"], ["Data"] = d["DataDoc"],
                 ["DataVencimento"] = d["DataVencimento"], ["Total"] = d["Total"], ["SiglaSerie"] = S(serie, "Sigla"), ["Anulado"] = d.Value<bool?>("Anulado") == true,
+                ["DataCriacao"] = d["DataCriacao"], ["UPD"] = d["DataCriacao"],
                 ["NomeTerceiro"] = S(cli, "Nome"), ["NIF"] = S(cli, "NIF"), ["CAE"] = S(d, "CAE"), ["ValorPorPagar"] = Num(d, "ValorPorPagar")
             };
         }
@@ -459,6 +460,7 @@ namespace Stubs
         {
             if (S(d, "refSerie") == "" || !Linhas("sige.series").Any(s => Igual(s, "TipoDocumentoSerieID", S(d, "refSerie")))) throw new Falha("Série inválida");
             d["DocumentoID"] = NovoId();
+            d["DataCriacao"] = DateTime.Now;
             d["Numero"] = Linhas("sige.documentos").Where(x => Igual(x, "refSerie", S(d, "refSerie"))).Select(x => Int(S(x, "Numero"))).DefaultIfEmpty(0).Max() + 1;
             if (Num(d, "Total") == 0 && d["ProdutoList"] is JArray l) d["Total"] = l.Sum(x => Num(x, "Price") * Num(x, "Quantity"));
             d["ValorPorPagar"] = d.Value<bool?>("IsFaturaRecibo") == true || d["LinhasCC"] is JArray cc && cc.Count > 0 ? 0 : Num(d, "Total");

@@ -206,7 +206,11 @@ namespace Stubs
 
         IEnumerable<JObject> Linhas(string nome) => T(nome).OfType<JObject>();
 
-        static string S(JToken o, string campo) => o?.SelectToken(campo)?.Type == JTokenType.Null ? "" : (string)o?.SelectToken(campo) ?? "";
+        static string S(JToken o, string campo)
+        {
+            var t = o?.SelectToken(campo);
+            return t == null || t.Type == JTokenType.Null ? "" : t is JValue ? (string)t : t.ToString(Formatting.None);
+        }
 
         static bool Igual(JToken o, string campo, string valor) => string.Equals(S(o, campo), valor ?? "", StringComparison.OrdinalIgnoreCase);
 
