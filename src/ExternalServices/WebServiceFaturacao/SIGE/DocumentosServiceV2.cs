@@ -418,7 +418,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             // Document types with nature "C", whether internal or current-account, are treated as
             // credit documents; every other type is treated as debit. This choice decides which
             // series is looked up.
-            SeriesDocs.SIGE.TiposDoc tipoDoc = documentosContaCorrente.Contains(Doc.TipoDocumento) ? SeriesDocs.SIGE.TiposDoc.DocumentoPossituraCredito : SeriesDocs.SIGE.TiposDoc.DocumentoPossituraDebito;
+            SeriesDocs.SIGE.TiposDoc tipoDoc = documentosContaCorrente.Contains(Doc.TipoDocumento) ? SeriesDocs.SIGE.TiposDoc.DocumentoInternoEstorno : SeriesDocs.SIGE.TiposDoc.DocumentoInterno;
             long? idSerie = GetIdSerie(Doc.TipoDocumento, Doc.Serie, tipoDoc);
             if (!idSerie.HasValue || idSerie.Value == 0)
             {
