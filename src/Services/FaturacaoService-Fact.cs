@@ -106,7 +106,7 @@ namespace Faturacao.Services
             // the current year instead of calling the web service.
             if (UsaInovarSIGE(ac.Nif))
             {
-                List<ContaCorrenteEstruturada> lstConta = GetContaCorrenteGeral(cnnIdent, nif, new DateTime(2000, 1, 1), new DateTime(DateTime.Today.Year, 12, 31));
+                List<ContaCorrenteEstruturada> lstConta = GetContaCorrenteGeral(cnnIdent, nif, new DateTime(2000, 1, 1), new DateTime(DateTime.Today.Year, 12, 31), true, false);
                 return new APIResponse<List<ContaCorrenteEstruturada>> { Success = true, Message = "Sucesso", Dados = lstConta };
             }
 

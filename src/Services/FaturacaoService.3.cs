@@ -416,7 +416,7 @@ namespace Faturacao.Services
         {
             var ltCons = new List<TipoDoc>() { TipoDoc.FaturaAdiantamento, TipoDoc.FaturaRecibo, TipoDoc.Recibo };
 
-            var listaTiposDocsEstaEmpresa = dadosAcesso.TipoDocs.FindAll(y => ltCons.Contains(y.Tipo));
+            var listaTiposDocsEstaEmpresa = dadosAcesso.TipoDocs.FindAll(y => ltCons.Contains(y.TipoIdent));
 
             var lstTiposFR = dadosAcesso.GetTiposDocsFaturasRecibo();
 

@@ -70,7 +70,7 @@ LinhaAgendaAgrupada linha = new LinhaAgendaAgrupada();
 List<LinhaAgenda> lLinhasCurr = LinhasAgenda.FindAll(delegate(LinhaAgenda lAgenda) {
                     // Must rebuild the key exactly as above; lines with an empty plan or expected
                     // date never join any group.
-                    return !string.IsNullOrEmpty(lAgenda.IdPlano) && !string.IsNullOrEmpty(lAgenda.DataFaturacaoEsperada) && (lAgenda.IdPlano + "#" + lAgenda.IdProduto + "#" + lAgenda.DataFaturacaoEsperada) == Chave;
+                    return !string.IsNullOrEmpty(lAgenda.IdPlano.ToString()) && !string.IsNullOrEmpty(lAgenda.DataFaturacaoEsperada.ToString()) && (lAgenda.IdPlano + "#" + lAgenda.IdProduto + "#" + lAgenda.DataFaturacaoEsperada) == Chave;
                 });
 
                 // Reached for keys made only from lines lacking a plan or date; such keys add no
