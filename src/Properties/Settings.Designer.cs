@@ -16,5 +16,46 @@ namespace Faturacao.Properties
                 return defaultInstance;
             }
         }
+
+        // Payment gateways (Multibanco references and MB WAY): runs and tests point these at the stand-in.
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://www.ifthensoftware.com/IfmbWS/IfmbWS.asmx/getPaymentsJson")]
+        public string IFThenPayPagamentosUrl
+        {
+            get
+            {
+                return ((string)(this["IFThenPayPagamentosUrl"]));
+            }
+        }
+
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://mbway.ifthenpay.com/ifthenpaymbw.asmx")]
+        public string MBWayBaseUrl
+        {
+            get
+            {
+                return ((string)(this["MBWayBaseUrl"]));
+            }
+        }
+
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://sandbox.eupago.pt")]
+        public string EupagoBaseUrl
+        {
+            get
+            {
+                return ((string)(this["EupagoBaseUrl"]));
+            }
+        }
+
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://api.izipay.pt")]
+        public string IZIpayBaseUrl
+        {
+            get
+            {
+                return ((string)(this["IZIpayBaseUrl"]));
+            }
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace Faturacao.ExternalServices.Multibanco
         */
 
 
-        private string _baseUrl = "https://sandbox.eupago.pt";
+        private string _baseUrl = Properties.Settings.Default.EupagoBaseUrl;
 
         public class Autenticacao
         {

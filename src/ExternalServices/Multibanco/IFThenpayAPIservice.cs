@@ -368,7 +368,7 @@ namespace Faturacao.ExternalServices.Multibanco
             string deFormatado = de.ToString("dd-MM-yyyy HH:mm:ss");
             string ateFormatado = ate.ToString("dd-MM-yyyy HH:mm:ss");
 
-            string urlBase = "https://www.ifthensoftware.com/IfmbWS/IfmbWS.asmx/getPaymentsJson";
+            string urlBase = Properties.Settings.Default.IFThenPayPagamentosUrl;
             string parametros = "chavebackoffice=" + apikey +
                     "&" + "entidade=" + entidade +
                     "&" + "subentidade=" + subEntidade +

@@ -12,7 +12,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao
     public class WsMBwayService
     {
         public const string CANAL = "03";        
-       public const string MBWAY_BASE_URL = "https://mbway.ifthenpay.com/ifthenpaymbw.asmx";
+       public static string MBWAY_BASE_URL { get { return Properties.Settings.Default.MBWayBaseUrl; } }
         public const string CHAVE_ANTI_PHISHING = "ANTI_PHISHING_KEY_PLACEHOLDER";
 
         public MBWayRespPedido SetPedido(string key, string telemovel, string referencia, double valor)
