@@ -17,6 +17,27 @@ namespace Faturacao.Properties
             }
         }
 
+        // Invoicing services' access check (SIGE and ERP): runs and tests point these at the stand-in.
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://acessos.example/portugal")]
+        public string UrlAcessoSIGE
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoSIGE"]));
+            }
+        }
+
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://faturacao.milalia.com/portugal")]
+        public string UrlAcessoPrimavera
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoPrimavera"]));
+            }
+        }
+
         // Payment gateways (Multibanco references and MB WAY): runs and tests point these at the stand-in.
         [ApplicationScopedSetting()]
         [DefaultSettingValue("https://www.ifthensoftware.com/IfmbWS/IfmbWS.asmx/getPaymentsJson")]
