@@ -9,7 +9,7 @@ using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Services.Agendas;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
-using CEPA = ManageExcel.CEPA;
+using Faturacao.CEPA;
 
 namespace Faturacao.Services
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using ServiceStack.Text;
-using ServiceStack.Logging;
 
 namespace Faturacao.ExternalServices.Domain
 {
