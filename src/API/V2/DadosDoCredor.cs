@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Reflection.Emit;
 using SisoDb;
 
-using ManageExcel;
 
 using Newtonsoft.Json;
 using Faturacao;
