@@ -10,7 +10,7 @@ using Faturacao.DBASE.Services.Agendas;
 using Faturacao.ExternalServices.Domain;
 using static Faturacao.ExternalServices.Domain.DadosFicheiroBanco;
 using Faturacao.Helpers;
-using CEPA = ManageExcel.CEPA;
+using Faturacao.CEPA;
 
 namespace Faturacao.Services
 {
