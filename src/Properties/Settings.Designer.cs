@@ -16,5 +16,26 @@ namespace Faturacao.Properties
                 return defaultInstance;
             }
         }
+
+        // Invoicing services' access check (SIGE and ERP): runs and tests point these at the stand-in.
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://acessos.example/portugal")]
+        public string UrlAcessoSIGE
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoSIGE"]));
+            }
+        }
+
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://faturacao.milalia.com/portugal")]
+        public string UrlAcessoPrimavera
+        {
+            get
+            {
+                return ((string)(this["UrlAcessoPrimavera"]));
+            }
+        }
     }
 }
