@@ -27,6 +27,17 @@ namespace Faturacao.Tests
             return cnn;
         });
 
+        static readonly Lazy<Stubs.InvoicingServer> invoicing = new Lazy<Stubs.InvoicingServer>(() =>
+        {
+            var srv = new Stubs.InvoicingServer();
+            Properties.Settings.Default["UrlAcessoPrimavera"] = srv.Url;
+            Properties.Settings.Default["UrlAcessoSIGE"] = srv.Url;
+            return srv;
+        });
+
+        /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
+        public static Stubs.InvoicingServer Invoicing => invoicing.Value;
+
         /// <summary>The shared database, set up on first use as the host does.</summary>
         public static string Cnn => shared.Value;
 
