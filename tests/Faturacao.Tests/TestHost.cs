@@ -38,8 +38,27 @@ namespace Faturacao.Tests
         /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
         public static Stubs.InvoicingServer Invoicing => invoicing.Value;
 
+        /// <summary>Access record 1 saved through API.V1.AcessoAoServico as the host does: a NIF/secret the invoicing
+        /// stand-in accepts, WsUrl = the stand-in, document types FA, NC (series "A") and RE (series "R").</summary>
+        public static AcessoServico GravaAcessoServicos(string nif = "509100010", string secret = "s3gredo-svc")
+        {
+            Invoicing.SetAcesso(nif, secret);
+            var ac = new AcessoServico(1, nif, secret, Invoicing.Url, false, false);
+            ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Fatura, "D", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("NC", "NC", "Nota de crédito", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.NotaCredito, "C", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("RE", "RE", "Recibo", "R", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Recibo, "C", true));
+            var api = new API.V1.AcessoAoServico(Cnn);
+            api.Save(ac);
+            return api.Get(1);
+        }
+
         /// <summary>The shared database, set up on first use as the host does.</summary>
         public static string Cnn => shared.Value;
+
+        /// <summary>Sets the shared database up when the test assembly loads, before any test can bind the document store
+        /// (DAL.DB) to an unset connection string.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void SetUpFirst() => _ = Cnn;
 
         /// <summary>Builds an API object as the host does (runs the set-up when it is due).</summary>
         public static void ConstructApi(string cnn) => new HostApi(cnn);

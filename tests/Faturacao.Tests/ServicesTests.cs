@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Faturacao.ExternalServices.Domain;
+using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
+using Faturacao.Services;
+using Xunit;
+
+namespace Faturacao.Tests
+{
+    /// <summary>FaturacaoService's printing, statistics, fines, payment notes, VAT and the host-table look-ups, as the host calls them.</summary>
+    public class ServicesTests
+    {
+        readonly AcessoServico ac = TestHost.GravaAcessoServicos();
+
+        Documento Emite(string nif, double valor, DateTime data, string tipo = "FA")
+        {
+            var doc = new Documento { TipoDocumento = tipo, Serie = "A", DataDoc = data, DataVencimento = data, Cliente = new DadosCliente { Nif = nif, NIFFaturacao = nif, Nome = "Cliente " + nif } };
+            doc.LinhasDoc.Add(new LinhasDocumento("P1", "Propina", valor, 0, 0, 1, true, valor));
+            var r = new WsFaturacaoDocumentosV2(ac).CriaDocumento(doc, TestHost.Cnn, "ana");
+            Assert.True(r.Success, r.Message);
+            return r.Dados;
+        }
+
+        static string Texto(byte[] pdf) => Encoding.Latin1.GetString(pdf);
+
+        [Fact]
+        public void ImprimirDocumentos_DevolveOPdfDoServico_RecibosPeloCaminhoDosRecibos()
+        {
+            var fa = Emite("211000010", 80, DateTime.Today);
+            var rec = new WsFaturacaoDocumentosV2(ac).CriaRecibo(new List<Documento> { fa }, "NU", "R", "RE", out string msg, "", DateTime.Today, "ana", "", "");
+            Assert.NotNull(rec);
+
+            var srv = new FaturacaoService();
+            Assert.Contains(fa.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, fa.IDdoc, "FA", false, true, "")));
+            Assert.Contains(rec.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, rec.IDdoc, "RE", false, true, "")));
+        }
+    }
+}
