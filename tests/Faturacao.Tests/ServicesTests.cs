@@ -35,6 +35,24 @@ namespace Faturacao.Tests
             var srv = new FaturacaoService();
             Assert.Contains(fa.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, fa.IDdoc, "FA", false, true, "")));
             Assert.Contains(rec.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, rec.IDdoc, "RE", false, true, "")));
+
+            var junto = new WsFaturacaoDocumentosV2(ac).ImprimirListaDocumentosVenda(new List<Documento> { fa, Emite("211000010", 20, DateTime.Today) }, 1, false, true, "", TestHost.Cnn, 0);
+            Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new System.IO.MemoryStream(junto), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+        }
+
+        [Fact]
+        public void GetDadosParaEstatisticas_PorArtigoEDocumento_CreditoComSinalTrocado_SemAnulados()
+        {
+            var dia = new DateTime(2019, 3, 4);
+            Emite("212000010", 100, dia);
+            Emite("212000010", 30, dia, "NC");
+            var anulado = Emite("212000010", 500, dia);
+            Assert.True(new WsFaturacaoDocumentosV2(ac).AnulaDoc(anulado.IDdoc, out string msg), msg);
+
+            var srv = new FaturacaoService();
+            var linhas = srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.ArtigoDocumento, false, new List<string> { "FA", "NC" });
+            Assert.Equal(new[] { ("FA", 3, 100.0), ("NC", 3, -30.0) }, linhas.Select(x => (x.TipoDoc, x.Mes, x.TotalLinha)).OrderBy(x => x.TipoDoc));
+            Assert.Null(srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.ArtigoDocumento, false, new List<string>()));
         }
     }
 }
