@@ -54,5 +54,22 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { ("FA", 3, 100.0), ("NC", 3, -30.0) }, linhas.Select(x => (x.TipoDoc, x.Mes, x.TotalLinha)).OrderBy(x => x.TipoDoc));
             Assert.Null(srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.ArtigoDocumento, false, new List<string>()));
         }
+
+        [Fact]
+        public void IvaService_TaxasDistintasEmPercentagem_MotivosSoDasIsencoes()
+        {
+            TestHost.Invoicing.SetReference("iva", new[]
+            {
+                new CodigosIVA { CodIva = "23", Taxa = 0.23, TipoTaxa = "NOR", Descricao = "Normal" },
+                new CodigosIVA { CodIva = "23B", Taxa = 0.23, TipoTaxa = "NOR", Descricao = "Normal B" },
+                new CodigosIVA { CodIva = "M07", Taxa = 0, TipoTaxa = "ISE", Descricao = "Isento", CodigoMotivoIsencao = "M07", MotivoIsencao = "Artigo 9.º" },
+                new CodigosIVA { CodIva = "ISX", Taxa = 0, TipoTaxa = "ISE", Descricao = "Sem motivo" }
+            });
+            var iva = new IvaService();
+            var taxas = iva.GetDTTaxasIva(TestHost.Cnn).Rows.Cast<System.Data.DataRow>().Select(r => (int)r["ID"]);
+            Assert.Equal(new[] { 23, 0 }, taxas);
+            var motivos = iva.GetDTMotivosIsencaoIva(iva.GetListaTaxaIva(TestHost.Cnn)).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Descricao"]);
+            Assert.Equal(new[] { "", "M07 » Artigo 9.º" }, motivos);
+        }
     }
 }
