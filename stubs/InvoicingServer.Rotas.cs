@@ -148,7 +148,8 @@ namespace Stubs
             R("POST", D4 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")))));
             R("POST", D2 + "GetValorPendente", Env.ServerRequest, p => new JArray(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc"))).Select(d =>
                 new JObject { ["IdDoc"] = S(d, "IDdoc"), ["Pendente"] = Num(d, "ValorPendente"), ["TotalDocumento"] = Num(d, "TotalDocumento") })));
-            R("GET", D2 + "PendentesParaMultas", Env.ServerRequest, p => Pendentes(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim")) && Data(d, "DataVencimento") < DateTime.Today));
+            R("GET", D2 + "PendentesParaMultas", Env.ServerRequest, p => new JArray(Pendentes(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim")) && Data(d, "DataVencimento") < DateTime.Today)
+                .Select(x => { var d = Doc(S(x, "IdDoc")); x["DataVencStr"] = Data(d, "DataVencimento").ToString("dd-MM-yyyy"); x["LinhasPendentes"] = LinhasDe(new[] { d }); return x; })));
             R("POST", D2 + "DataUtltimodocumentoPorSerie", Env.ServerRequest, p => new JArray(p.Body.OfType<JObject>().Select(s => new JObject
             {
                 ["TipoDoc"] = S(s, "TipoDoc"), ["Serie"] = S(s, "Serie"),

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Faturacao.API.V1;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Services;
@@ -14,10 +15,10 @@ namespace Faturacao.Tests
     {
         readonly AcessoServico ac = TestHost.GravaAcessoServicos();
 
-        Documento Emite(string nif, double valor, DateTime data, string tipo = "FA")
+        Documento Emite(string nif, double valor, DateTime data, string tipo = "FA", string refProduto = "P1")
         {
             var doc = new Documento { TipoDocumento = tipo, Serie = "A", DataDoc = data, DataVencimento = data, Cliente = new DadosCliente { Nif = nif, NIFFaturacao = nif, Nome = "Cliente " + nif } };
-            doc.LinhasDoc.Add(new LinhasDocumento("P1", "Propina", valor, 0, 0, 1, true, valor));
+            doc.LinhasDoc.Add(new LinhasDocumento(refProduto, "Propina", valor, 0, 0, 1, true, valor));
             var r = new WsFaturacaoDocumentosV2(ac).CriaDocumento(doc, TestHost.Cnn, "ana");
             Assert.True(r.Success, r.Message);
             return r.Dados;
@@ -70,6 +71,51 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { 23, 0 }, taxas);
             var motivos = iva.GetDTMotivosIsencaoIva(iva.GetListaTaxaIva(TestHost.Cnn)).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Descricao"]);
             Assert.Equal(new[] { "", "M07 » Artigo 9.º" }, motivos);
+        }
+
+        static MultasServices MultasSo(params Multa[] multas)
+        {
+            var srv = new MultasServices(TestHost.Cnn);
+            srv.GetMultas().ForEach(srv.DeleteMulta);
+            foreach (var m in multas) srv.SaveMulta(m);
+            return srv;
+        }
+
+        [Fact]
+        public void Multas_ConfiguracaoGravadaLidaEApagada()
+        {
+            var srv = MultasSo();
+            Assert.False(srv.ExisteConfig());
+            var m = srv.SaveMulta(new Multa { DiaDe = 1, DiaAte = 30, Taxa = 10 });
+            Assert.True(srv.ExisteConfig());
+            Assert.Equal(10, srv.GetMulta(m.Id).Taxa);
+            srv.DeleteMulta(m);
+            Assert.Equal(0, srv.GetMulta(m.Id).Id);
+        }
+
+        [Fact]
+        public void Multas_PendentesVencidosPorEscalao_SemNotasDeCreditoNemArtigosDesconhecidos_MultasEmitidas()
+        {
+            if (!new ArtigosServicos(TestHost.Cnn).Get(false).Any(a => a.Referencia == "PROP-MULTA"))
+                new ArtigosServicos(TestHost.Cnn).Save(new Artigos { Referencia = "PROP-MULTA", Descricao = "Propina" });
+            MultasSo(new Multa { DiaDe = 1, DiaAte = 30, Taxa = 10 }, new Multa { DiaDe = 31, ByMontante = true, Montante = 25 });
+            var hoje = DateTime.Today;
+            var recente = Emite("213000010", 200, hoje.AddDays(-10), refProduto: "PROP-MULTA");
+            var antigo = Emite("213000010", 100, hoje.AddDays(-60), refProduto: "PROP-MULTA");
+            Emite("213000010", 50, hoje.AddDays(-10), "NC", "PROP-MULTA");
+            Emite("213000010", 70, hoje.AddDays(-10), refProduto: "OUTRO");
+
+            var srv = new DocumentosPendentesParaMultaService(TestHost.Cnn, hoje.Year);
+            var docs = srv.GetDocumentosPendentesComMulta(hoje.AddDays(-90), hoje).FindAll(x => x.Nif == "213000010");
+            Assert.Equal(new[] { (recente.IDdoc, 20.0), (antigo.IDdoc, 25.0) }, docs.Select(x => (x.IdDoc, x.ValorMulta)).OrderBy(x => x.ValorMulta));
+
+            var res = srv.CriarMultas("A", docs, "ana", "FA");
+            Assert.All(res, r => Assert.True(r.Sucesso, r.Mensagem));
+            var multas = new DBASE.Services.Documentos.DocumentosVendaService().GetDocumentosMulta();
+            Assert.Equal(docs.Select(d => d.IdDoc), res.Select(r => multas.Single(m => m.IDdocMultaGerada == r.IdDoc).IDdocOrigMulta));
+
+            MultasSo();
+            Assert.Equal("Falta configurar as multas", Assert.Single(srv.CriarMultas("A", docs, "ana", "FA")).Mensagem);
         }
     }
 }
