@@ -117,5 +117,29 @@ namespace Faturacao.Tests
             MultasSo();
             Assert.Equal("Falta configurar as multas", Assert.Single(srv.CriarMultas("A", docs, "ana", "FA")).Mensagem);
         }
+
+        [Fact]
+        public void NotasPagamento_FaturaComNotaDeCreditoDaAgenda_ValorDaNotaOuDaReferencia()
+        {
+            var fa = Emite("214000010", 120, new DateTime(2024, 9, 2));
+            var nc = Emite("214000010", 45, new DateTime(2024, 9, 20), "NC");
+            var outra = Emite("214000010", 60, new DateTime(2024, 9, 2));
+            string token = "";
+            var hist = new WsFaturacaoDocumentosV2(ac).GetDocumentosHistorico(ref token, new DadosFiltro(new List<string> { fa.IDdoc, nc.IDdoc, outra.IDdoc }));
+            var srv = new FaturacaoService();
+            foreach (var h in hist) srv.GravaDocumentoVendaNaAgenda(h, 0, ac, TestHost.Cnn, "ana", 93001, "2024", "T1", h.Iddoc == fa.IDdoc);
+            var linhas = new[] { fa, outra }.Select(d => new DBASE.Models.Agenda.LinhaAgenda { Descricao = "Propina", IDdoc = d.IDdoc, NC = true, IdDocNC = nc.IDdoc, LinhaGuid = "", DescricaoDocumento = d.DescricaoDoc }).ToList();
+            new DBASE.Services.Agendas.AgendaService().SaveAgenda(new DBASE.Models.Agenda.Agenda(0, 2024, 93001, "214000010"), linhas, "ana");
+
+            var notas = new NotasPagamentoService();
+            var nota = notas.GetDocumento(fa.IDdoc);
+            Assert.Equal((45m, new DateTime(2024, 9, 20)), (nota.ValorPagar, nota.DataNota));
+            Assert.Equal(new[] { fa.IDdoc, nc.IDdoc }, nota.Documentos.Select(d => d.IdDoc));
+            Assert.Null(notas.GetDocumento(outra.IDdoc));
+
+            new DBASE.ReferenciasDocService().Save(new DBASE.Models.ReferenciaGeradaDocFat { IDDoc = fa.IDdoc, ReferenciaGerada = "214000999", ValorTotalReferenciaGerada = 75m }, "ana");
+            nota = notas.GetDocumento(fa.IDdoc);
+            Assert.Equal((75m, "214000999"), (nota.ValorPagar, nota.Referencia));
+        }
     }
 }
