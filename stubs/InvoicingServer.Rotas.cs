@@ -142,8 +142,8 @@ namespace Stubs
             R("GET", D2 + "LinhasLiquidacoes/entidade/{}", Env.ServerRequest, p => LinhasLiquidacao(d => Igual(d, "Cliente.CodEntidade", p.A[0])));
             R("POST", D4 + "LinhasLiquidacoes/recibos", Env.ServerRequest, p => LinhasLiquidacao(d => Textos(p.Body).Contains(S(d, "IDdoc"))));
             R("POST", D4 + "LinhasLiquidacoes/documentos", Env.ServerRequest, p => LinhasLiquidacao(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x))));
-            R("POST", D4 + "Liquidacoes/documentos", Env.ServerRequest, p => new JArray(Docs(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x)))
-                .Select(d => new JObject { ["IdRecibo"] = S(d, "IDdoc"), ["Recibo"] = S(d, "DescricaoDoc"), ["DataRecibo"] = d["DataDoc"], ["Valor"] = Num(d, "TotalDocumento") })));
+            R("POST", D4 + "Liquidacoes/documentos", Env.ServerRequest, p => new JArray(Liquidacoes(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x)))
+                .Select(r => new JObject { ["Recibo"] = r, ["LinhaRecibo"] = LinhasLiquidacao(d => Igual(d, "IDdoc", S(r, "IdRecibo"))) })));
             R("GET", D2 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => d.Value<bool>("Anulado"))));
             R("POST", D4 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")))));
             R("POST", D2 + "GetValorPendente", Env.ServerRequest, p => new JArray(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc"))).Select(d =>
@@ -440,7 +440,8 @@ namespace Stubs
         {
             ["Iddoc"] = S(d, "IDdoc"), ["Entidade"] = S(d, "Cliente.CodEntidade"), ["TipoDoc"] = S(d, "TipoDocumento"), ["NumDoc"] = Int(S(d, "Numero")), ["DataDoc"] = d["DataDoc"],
             ["DataVenc"] = d["DataVencimento"], ["ValorTotal"] = Num(d, "TotalDocumento"), ["ModoPag"] = S(d, "ModoPag"), ["Serie"] = S(d, "Serie"), ["TotalIva"] = Num(d, "TotalIva"),
-            ["Anulado"] = d.Value<bool?>("Anulado") == true, ["NomeEnt"] = S(d, "Cliente.Nome"), ["ValorPendente"] = Num(d, "ValorPendente")
+            ["Anulado"] = d.Value<bool?>("Anulado") == true, ["NomeEnt"] = S(d, "Cliente.Nome"), ["ValorPendente"] = Num(d, "ValorPendente"),
+            ["NIF"] = S(d, "Cliente.Nif")
         };
 
         JObject HistoricoSige(JObject d)

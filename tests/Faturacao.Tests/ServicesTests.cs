@@ -141,5 +141,32 @@ namespace Faturacao.Tests
             nota = notas.GetDocumento(fa.IDdoc);
             Assert.Equal((75m, "214000999"), (nota.ValorPagar, nota.Referencia));
         }
+
+        [Fact]
+        public void NumeroProcessoAluno_PeloAlunoOuPeloNifDoDocumentoOuDoRecibo()
+        {
+            InovarMais.Core.SQL.X(TestHost.Cnn, "INSERT INTO I_IdentAluno (PK_IdentAluno, NOME, NumeroProcesso, NFiscal) VALUES (95001, 'Rita', 4711, @nif)", InovarMais.Core.SQL.Parameter("nif", "215000010"));
+            var fa = Emite("215000010", 30, DateTime.Today);
+            var rec = new WsFaturacaoDocumentosV2(ac).CriaRecibo(new List<Documento> { fa }, "NU", "R", "RE", out string msg, "", DateTime.Today, "ana", "", "");
+            string token = "";
+            var srv = new FaturacaoService();
+            srv.GravaDocumentoVendaNaAgenda(new WsFaturacaoDocumentosV2(ac).GetDocumentosHistorico(ref token, new DadosFiltro(new List<string> { fa.IDdoc }))[0], 0, ac, TestHost.Cnn, "ana", 95001, "2024", "T1", false);
+
+            Assert.Equal("4711", srv.GetNumeroProcessoAluno(95001));
+            Assert.Equal(Tuple.Create("4711", "215000010"), srv.GetNumeroProcessoNifAluno(TestHost.Cnn, 95001));
+            Assert.Null(srv.GetNumeroProcessoNifAluno(TestHost.Cnn, 95002));
+            Assert.Equal("4711", srv.GetNumeroProcessoAlunoVendas(fa.IDdoc, ""));
+            Assert.Equal("4711", srv.GetNumeroProcessoAlunoRecibos(rec.IDdoc, ""));
+            Assert.Equal("", srv.GetNumeroProcessoAlunoVendas("", "0"));
+        }
+
+        [Fact]
+        public void RegistaMensagemNotificacao_GravaAMensagemComADataDoServidor()
+        {
+            new FaturacaoService().RegistaMensagemNotificacao("enc.216@escola.pt", "Fatura", "Tem uma fatura", "ana");
+            var r = InovarMais.Core.SQL.Q(TestHost.Cnn, "SELECT Remetente, Assunto, Mensagem, CreatedBy, DataEnvio FROM D_Mensagens WHERE Destinatario = @d", InovarMais.Core.SQL.Parameter("d", "enc.216@escola.pt")).Rows[0];
+            Assert.Equal(("Programa InovarAlunos", "Fatura", "Tem uma fatura", "ana"), ((string)r[0], (string)r[1], (string)r[2], (string)r[3]));
+            Assert.Equal(DateTime.Today, Convert.ToDateTime(r[4]).Date);
+        }
     }
 }
