@@ -26,6 +26,8 @@ namespace Faturacao.Tests
 
         static string Texto(byte[] pdf) => Encoding.Latin1.GetString(pdf);
 
+        static int Paginas(byte[] pdf) => PdfSharp.Pdf.IO.PdfReader.Open(new System.IO.MemoryStream(pdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount;
+
         [Fact]
         public void ImprimirDocumentos_DevolveOPdfDoServico_RecibosPeloCaminhoDosRecibos()
         {
@@ -37,15 +39,20 @@ namespace Faturacao.Tests
             Assert.Contains(fa.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, fa.IDdoc, "FA", false, true, "")));
             Assert.Contains(rec.DescricaoDoc, Texto(srv.ImprimirDocumentos(TestHost.Cnn, rec.IDdoc, "RE", false, true, "")));
 
-            var junto = new WsFaturacaoDocumentosV2(ac).ImprimirListaDocumentosVenda(new List<Documento> { fa, Emite("211000010", 20, DateTime.Today) }, 1, false, true, "", TestHost.Cnn, 0);
-            Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new System.IO.MemoryStream(junto), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+            var ws = new WsFaturacaoDocumentosV2(ac);
+            Assert.Equal(2, Paginas(ws.ImprimirListaDocumentosVenda(new List<Documento> { fa, Emite("211000010", 20, DateTime.Today) }, 1, false, true, "", TestHost.Cnn, 0)));
+            var desconhecido = new Documento { IDdoc = "nao-existe", TipoDocumento = "FA" };
+            Assert.Throws<Exception>(() => ws.ImprimirListaDocumentosVenda(new List<Documento> { fa, desconhecido }, 1, false, true, "", TestHost.Cnn, 0));
+            // a receipt the service can't print is left out of the merged PDF
+            var recibos = new[] { rec.IDdoc, "nao-existe" }.Select(id => new ExternalServices.Domain.Recibos { Id = id, TipoDoc = "RE", NifEntidade = "211000010" }).ToList();
+            Assert.Equal(1, Paginas(ws.ImprimirListaDocumentosRecibo(recibos, 1, false, true)));
         }
 
         [Fact]
         public void GetDadosParaEstatisticas_PorArtigoEDocumento_CreditoComSinalTrocado_SemAnulados()
         {
             var dia = new DateTime(2019, 3, 4);
-            Emite("212000010", 100, dia);
+            Emite("212000010", 100, dia, refProduto: "A212");
             Emite("212000010", 30, dia, "NC");
             var anulado = Emite("212000010", 500, dia);
             Assert.True(new WsFaturacaoDocumentosV2(ac).AnulaDoc(anulado.IDdoc, out string msg), msg);
@@ -54,6 +61,12 @@ namespace Faturacao.Tests
             var linhas = srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.ArtigoDocumento, false, new List<string> { "FA", "NC" });
             Assert.Equal(new[] { ("FA", 3, 100.0), ("NC", 3, -30.0) }, linhas.Select(x => (x.TipoDoc, x.Mes, x.TotalLinha)).OrderBy(x => x.TipoDoc));
             Assert.Null(srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.ArtigoDocumento, false, new List<string>()));
+
+            new ExternalServices.WebServiceFaturacao.Familias.FamiliasBase(ac).SaveFamilias(new Familias { Familia = "F212", Descricao = "Refeições" }, out msg);
+            new ExternalServices.WebServiceFaturacao.Produtos.ProdutosBase(ac).GuardarProduto(new Artigos { Referencia = "R212", Descricao = "Almoço", Familia = "F212" });
+            Emite("212000010", 4, dia, refProduto: "R212");
+            var porFamilia = srv.GetDadosParaEstatisticas(dia, dia, EstatisticaVendas.Mapa.TipoMapa.FamiliaArtigo, false, new List<string> { "FA" });
+            Assert.Equal(new[] { ("", 100.0), ("Refeições", 4.0) }, porFamilia.Select(x => (x.Familia, x.TotalLinha)).OrderBy(x => x.Familia));
         }
 
         [Fact]
@@ -167,6 +180,46 @@ namespace Faturacao.Tests
             var r = InovarMais.Core.SQL.Q(TestHost.Cnn, "SELECT Remetente, Assunto, Mensagem, CreatedBy, DataEnvio FROM D_Mensagens WHERE Destinatario = @d", InovarMais.Core.SQL.Parameter("d", "enc.216@escola.pt")).Rows[0];
             Assert.Equal(("Programa InovarAlunos", "Fatura", "Tem uma fatura", "ana"), ((string)r[0], (string)r[1], (string)r[2], (string)r[3]));
             Assert.Equal(DateTime.Today, Convert.ToDateTime(r[4]).Date);
+        }
+
+        [Fact]
+        public void Observacoes_AcrescentadasSemRepetir_SoAsNaoVaziasContam()
+        {
+            var srv = new DocumentosObservacoesService(TestHost.Cnn);
+            srv.AtualizaObservacoes("obs-217-a", "Pago em mão");
+            srv.AtualizaObservacoes("obs-217-a", "Pago em mão");
+            srv.AtualizaObservacoes("obs-217-a", "Recibo enviado");
+            srv.SaveObservacao(new DocumentoObservacoes { IdDoc = "obs-217-b", Observacao = "" });
+
+            Assert.Equal("Pago em mão" + Environment.NewLine + "Recibo enviado", srv.GetObservacoes("obs-217-a").Observacao);
+            var ids = new APIDocumentoObservacoes(TestHost.Cnn).GetIdsDocComObservacoes();
+            Assert.Contains("obs-217-a", ids);
+            Assert.DoesNotContain("obs-217-b", ids);
+        }
+
+        [Fact]
+        public void ConfiguracoesGerais_UltimaGravadaLida_ModosPagamentoPelaOrdemConfigurada()
+        {
+            var srv = new ConfiguracoesGeraisService(TestHost.Cnn);
+            srv.SaveConfiguracoesGerais(new ConfiguracoesGerais { ModoPagPorDefeito = "NU", OrdModoPag = new List<string> { "TB", "XX", "NU" } });
+            var conf = srv.GetConfiguracoesGerais();
+            Assert.Equal("NU", conf.ModoPagPorDefeito);
+
+            var modos = new[] { "NU", "CH", "TB" }.Select(c => new ModosPagamento(c, c, "")).ToList();
+            Assert.Equal(new[] { "TB", "NU", "CH" }, ConfiguracoesGeraisService.OrdenaModoPagamento(conf.OrdModoPag, modos).Select(m => m.CodMov));
+        }
+
+        [Fact]
+        public void Logs_AcoesGravadas_UtilizadoresEClassesSemRepetir()
+        {
+            new FacLogService(TestHost.Cnn).GravaLog(new FacLog { log = "Emitiu FA 218", Data = DateTime.Today, FKUtilizador = 218 });
+            Assert.Contains(new API.V2.APIFacLog(TestHost.Cnn).GetAll(), l => l.log == "Emitiu FA 218" && l.FKUtilizador == 218);
+
+            var logs = new DBASE.LogDBService();
+            logs.Save(new DBASE.Models.LogFat { ClassName = "Agenda218", IDUtilizador = "u218", Data = DateTime.Today }, "ana");
+            logs.Save(new DBASE.Models.LogFat { ClassName = "Agenda218", IDUtilizador = "u218", Data = DateTime.Today }, "ana");
+            Assert.Single(logs.Users(), u => u == "u218");
+            Assert.Single(logs.Logs(), c => c == "Agenda218");
         }
     }
 }
