@@ -38,6 +38,23 @@ namespace Faturacao.Tests
         /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
         public static Stubs.InvoicingServer Invoicing => invoicing.Value;
 
+        public const string NifEscola = "509000017", SecretEscola = "s3gredo-escola";
+
+        /// <summary>Access record 1 saved through API.V1.AcessoAoServico, as the host's settings page does: a NIF/secret the
+        /// invoicing stand-in accepts, its address, and the document types FA, FR, NC and RE with series "A".</summary>
+        public static AcessoServico GravaAcessoFaturacao()
+        {
+            Invoicing.SetAcesso(NifEscola, SecretEscola);
+            var ac = new AcessoServico(1, NifEscola, SecretEscola, Invoicing.Url, false, false);
+            ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Fatura, "D", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("FR", "FR", "Fatura recibo", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.FaturaRecibo, "D", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("NC", "NC", "Nota de crédito", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.NotaCredito, "C", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("RE", "RE", "Recibo", "A", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Recibo, "C", true));
+            var api = new API.V1.AcessoAoServico(Cnn);
+            api.Save(ac);
+            return api.Get(1);
+        }
+
         /// <summary>The shared database, set up on first use as the host does.</summary>
         public static string Cnn => shared.Value;
 
