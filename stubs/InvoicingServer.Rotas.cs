@@ -124,7 +124,7 @@ namespace Stubs
             R("POST", D2 + "Recibos/estornar", Env.ServerRequest, p => { Anula(S(p.Body, "IDdoc")); return Doc(S(p.Body, "IDdoc"))?.DeepClone(); });
             R("POST", D2 + "recuperar/AUL/FR", Env.ServerRequest, p => Doc(S(p.Body, "IDdoc"))?["DocLiquidacao"]?.DeepClone() ?? p.Body);
             R("POST", D2 + "verificar", Env.ServerRequest, p => new JArray(p.Body.OfType<JObject>().Select(g => Docs(d => Igual(d, "DocGuid", S(g, "Guid"))).FirstOrDefault())
-                .Where(d => d != null).Select(d => new JObject { ["TipoDoc"] = S(d, "TipoDocumento"), ["Serie"] = S(d, "Serie"), ["Numero"] = Int(S(d, "Numero")),
+                .Where(d => d != null).Select(d => new JObject { ["LinhaAgGuid"] = S(d, "DocGuid"), ["TipoDoc"] = S(d, "TipoDocumento"), ["Serie"] = S(d, "Serie"), ["Numero"] = Int(S(d, "Numero")),
                     ["IDdoc"] = S(d, "IDdoc"), ["Sucesso"] = true, ["Valor"] = Num(d, "TotalDocumento") })));
             R("GET", D2 + "ExtratoCC", Env.ServerRequest, p => Extrato(d => (p.Q("NIF") == "" || Igual(d, "Cliente.Nif", p.Q("NIF"))) && NoPeriodo(d, p.H("datainicio"), p.H("datafim"))));
             R("GET", D2 + "ExtratoCCGeral/{}", Env.ServerRequest, p => Extrato(d => Igual(d, "Cliente.Nif", p.A[0])));
@@ -145,7 +145,7 @@ namespace Stubs
             R("POST", D4 + "Liquidacoes/documentos", Env.ServerRequest, p => new JArray(Docs(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x)))
                 .Select(d => new JObject { ["IdRecibo"] = S(d, "IDdoc"), ["Recibo"] = S(d, "DescricaoDoc"), ["DataRecibo"] = d["DataDoc"], ["Valor"] = Num(d, "TotalDocumento") })));
             R("GET", D2 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => d.Value<bool>("Anulado"))));
-            R("POST", D4 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")))));
+            R("POST", D4 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")) && (d.Value<bool?>("Anulado") == true || Num(d, "ValorPendente") == 0))));
             R("POST", D2 + "GetValorPendente", Env.ServerRequest, p => new JArray(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc"))).Select(d =>
                 new JObject { ["IdDoc"] = S(d, "IDdoc"), ["Pendente"] = Num(d, "ValorPendente"), ["TotalDocumento"] = Num(d, "TotalDocumento") })));
             R("GET", D2 + "PendentesParaMultas", Env.ServerRequest, p => Pendentes(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim")) && Data(d, "DataVencimento") < DateTime.Today));

@@ -15,7 +15,7 @@ namespace Faturacao.Tests
     /// <summary>Billing agendas, the sales documents made from them, current accounts (issue 8, jobs 1-3).</summary>
     public class BillingTests
     {
-        static readonly DateTime Out = new DateTime(2031, 10, 1), Nov = new DateTime(2031, 11, 1);
+        static readonly DateTime Out = new DateTime(2024, 10, 1), Nov = new DateTime(2024, 11, 1);
 
         public BillingTests() { _ = TestHost.Cnn; }
 
@@ -42,6 +42,87 @@ namespace Faturacao.Tests
             srv.SaveAgenda(srv.GetAgenda(id), "rui");
             Assert.True(srv.VerificaSeHaAlteracoesPorOutroUtilizador(minha));
             Assert.True(srv.VerificaSeHaAlteracoesPorOutroUtilizador(new List<Agenda> { minha }));
+        }
+
+        /// <summary>A student with two responsibles (60% and 40%) and an agenda with two products applied to them.</summary>
+        static Agenda AgendaComResponsaveis(int aluno, out Dictionary<int, Artigos> produtos, out Dictionary<int, Responsavel> resps)
+        {
+            var artigos = new ArtigosServicos(TestHost.Cnn);
+            int prop = artigos.Save(new Artigos { Referencia = "P" + aluno, Descricao = "Propina", Preco = 100 });
+            int livro = artigos.Save(new Artigos { Referencia = "L" + aluno, Descricao = "Livro", Preco = 30 });
+            var api = new ResponsaveisFinanceiros(TestHost.Cnn);
+            foreach (var (nome, nif, perc) in new[] { ("Ana", "21" + aluno + "1", 60), ("Rui", "21" + aluno + "2", 40) })
+                api.Save(new Responsavel(0, aluno, nome, nif, perc, false, "Outro", "", "", "", "", "", "", false, nif, nif), "t");
+
+            var srv = new AgendaService();
+            var ag = new Agenda(0, 2024, aluno, "21" + aluno + "9");
+            srv.SaveAgenda(ag, null, "t");
+            Assert.True(srv.AplicarLinhaAgenda(ag, Linha(0, prop, Out, 0, 100), TestHost.Cnn, "t", false));
+            Assert.True(srv.AplicarLinhaAgenda(ag, Linha(0, livro, Out, 0, 30), TestHost.Cnn, "t", false));
+            produtos = artigos.GetDcArtigos(false);
+            resps = api.GetResponsaveisAluno(aluno).ToDictionary(x => x.Id);
+            return ag;
+        }
+
+        /// <summary>As the host bills an agenda: documents grouped by responsible, issued, then recovered onto the agenda lines.</summary>
+        static List<Documento> Fatura(Agenda ag, AcessoServico ac, Dictionary<int, Artigos> produtos, Dictionary<int, Responsavel> resps)
+        {
+            var srv = new AgendaService();
+            var fs = new FaturacaoService();
+            var linhas = srv.GetLinhasAgendas(ag.ID);
+            var docs = fs.GeraListaDocumentosAgendaAgrupado(ag.ID, 2024, new DadosCliente { Nif = ag.NIF, Nome = "Eva" }, "FA", Out, Out, produtos, resps, linhas, false, TestHost.Cnn, false);
+            fs.AtribuirGuidsDocumentosLinhaAgenda(docs, ac);
+            foreach (var l in linhas) srv.SaveLinhaAgenda(l, "t");
+            var ws = new WsFaturacaoDocumentosV2(ac);
+            foreach (var d in docs) { var r = ws.CriaDocumento(d, TestHost.Cnn, "t"); Assert.True(r.Success, r.Message); }
+            srv.VerificaRecuperaDocumentos(new List<Agenda> { ag }, TestHost.Cnn, ac, false, "t");
+            return docs;
+        }
+
+        [Fact]
+        public void DocumentosDaAgenda_PorResponsavel_EmitidosERegistadosComALinha()
+        {
+            var ac = TestHost.GravaAcessoFaturacao();
+            var ag = AgendaComResponsaveis(8201, out var produtos, out var resps);
+            var linhas = new AgendaService().GetLinhasAgendas(ag.ID);
+            Assert.Equal(new[] { 18.0, 60.0, 12.0, 40.0 }, linhas.OrderBy(l => l.IdResponsavel).ThenBy(l => l.Valor).Select(l => l.Valor));
+            var individuais = new FaturacaoService().GeraListaDocumentosAgendaIndividual(ag.ID, 2024, new DadosCliente { Nif = ag.NIF }, "FA", Nov, Out, produtos, resps, linhas, false, TestHost.Cnn, false);
+            Assert.Equal(4, individuais.Count);
+            Assert.All(individuais, d => Assert.Equal(Out, d.DataDoc));
+
+            var docs = Fatura(ag, ac, produtos, resps);
+            Assert.Equal(new[] { 78.0, 52.0 }, docs.OrderBy(d => d.Cliente.Nif).Select(d => d.TotalDocumento));
+            Assert.All(docs, d => Assert.Equal("A", d.Serie));
+            var guardados = new DocumentosVendaService().GetDocumentosAgenda(ag.ID);
+            Assert.Equal(2, guardados.Count);
+            Assert.All(new AgendaService().GetLinhasAgendas(ag.ID), l => Assert.Contains(guardados, d => d.ExternalIDdoc == l.IDdoc && l.DescricaoDocumento == "FA A/" + d.Numero));
+            Assert.Equal(ag.ID, new DocumentosGeralService().GetIdAgendaDoDocumento(guardados[0].ExternalIDdoc));
+            Assert.Equal(130, new DocumentosGeralService().GetContaCorrenteAgenda(ag.ID, ac).Sum(c => c.Debito));
+        }
+
+        [Fact]
+        public void NotasDeCredito_SoParaLinhasFaturadas_ContraAFatura()
+        {
+            var ac = TestHost.GravaAcessoFaturacao();
+            var ag = AgendaComResponsaveis(8202, out var produtos, out var resps);
+            Fatura(ag, ac, produtos, resps);
+            var srv = new AgendaService();
+            var fs = new FaturacaoService();
+            var credito = srv.GetLinhasAgendas(ag.ID).First(l => l.Valor == 60);
+            credito.NC = true; credito.ValorNC = 20;
+            srv.SaveLinhaAgenda(credito, "t");
+            var semDoc = Linha(0, credito.IdProduto, Nov, credito.IdResponsavel, 60);
+            semDoc.NC = true; semDoc.ValorNC = 20; semDoc.AgendaID = ag.ID;
+            srv.SaveLinhaAgenda(semDoc, "t");
+
+            Assert.Empty(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, false, "NC"));
+            var nc = Assert.Single(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, true, "NC"));
+            Assert.Equal(credito.IDdoc, nc.NumDocOriginal);
+            Assert.Equal(20, nc.TotalDocumento);
+            Assert.Equal("A", nc.Serie);
+            var r = new WsFaturacaoDocumentosV2(ac).CriaDocumento(nc, TestHost.Cnn, "t");
+            Assert.True(r.Success, r.Message);
+            Assert.Equal("NC", r.Dados.TipoDocumento);
         }
     }
 }
