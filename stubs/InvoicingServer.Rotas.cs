@@ -127,7 +127,7 @@ namespace Stubs
                 .Where(d => d != null).Select(d => new JObject { ["LinhaAgGuid"] = S(d, "DocGuid"), ["TipoDoc"] = S(d, "TipoDocumento"), ["Serie"] = S(d, "Serie"), ["Numero"] = Int(S(d, "Numero")),
                     ["IDdoc"] = S(d, "IDdoc"), ["Sucesso"] = true, ["Valor"] = Num(d, "TotalDocumento") })));
             R("GET", D2 + "ExtratoCC", Env.ServerRequest, p => Extrato(d => (p.Q("NIF") == "" || Igual(d, "Cliente.Nif", p.Q("NIF"))) && NoPeriodo(d, p.H("datainicio"), p.H("datafim"))));
-            R("GET", D2 + "ExtratoCCGeral/{}", Env.ServerRequest, p => Extrato(d => Igual(d, "Cliente.Nif", p.A[0])));
+            R("GET", D2 + "ExtratoCCGeral/{}", Env.ServerRequest, p => ExtratoPorCliente(d => Igual(d, "Cliente.Nif", p.A[0])));
             R("POST", D2 + "ExtratoCCGeral/v2", Env.ServerRequest, p => Extrato(d => Filtra(d, p.Body)));
             R("POST", D2 + "Historico", Env.ServerRequest, p => new JArray(Docs(d => Filtra(d, p.Body)).Select(Historico)));
             R("GET", D2 + "Agendas/Anoletivo/{}", Env.ServerRequest, p => new JArray(Docs(d => Int(S(d, "RefIdAgenda")) > 0 && S(d, "CDU_ANO") == p.A[0]).Select(Historico)));
@@ -135,15 +135,15 @@ namespace Stubs
             R("GET", D2 + "Pendentes/LinhasDocPendentes/{}", Env.ServerRequest, p => LinhasDe(Docs(d => Num(d, "ValorPendente") > 0 && Igual(d, "Cliente.Nif", p.A[0]))));
             R("GET", D2 + "LinhasDocumentos", Env.ServerRequest, p => LinhasDe(Docs(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim")))));
             R("POST", D2 + "LinhasDocumentos/idsdoc", Env.ServerRequest, p => LinhasDe(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")))));
-            R("GET", D2 + "Recibos/LinhasSemValores", Env.ServerRequest, p => LinhasLiquidacao(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim")) && Num(d, "TotalDocumento") == 0));
+            R("GET", D2 + "Recibos/LinhasSemValores", Env.ServerRequest, p => LinhasLiquidacao(d => NoPeriodo(d, p.H("datainicio"), p.H("datafim"))));
             R("GET", D2 + "Liquidacoes", Env.ServerRequest, p => Liquidacoes(d => true));
             R("GET", D2 + "Liquidacoes/entidade/{}", Env.ServerRequest, p => Liquidacoes(d => Igual(d, "Cliente.CodEntidade", p.A[0])));
             R("GET", D2 + "LinhasLiquidacoes", Env.ServerRequest, p => LinhasLiquidacao(d => true));
             R("GET", D2 + "LinhasLiquidacoes/entidade/{}", Env.ServerRequest, p => LinhasLiquidacao(d => Igual(d, "Cliente.CodEntidade", p.A[0])));
             R("POST", D4 + "LinhasLiquidacoes/recibos", Env.ServerRequest, p => LinhasLiquidacao(d => Textos(p.Body).Contains(S(d, "IDdoc"))));
             R("POST", D4 + "LinhasLiquidacoes/documentos", Env.ServerRequest, p => LinhasLiquidacao(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x))));
-            R("POST", D4 + "Liquidacoes/documentos", Env.ServerRequest, p => new JArray(Docs(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x)))
-                .Select(d => new JObject { ["IdRecibo"] = S(d, "IDdoc"), ["Recibo"] = S(d, "DescricaoDoc"), ["DataRecibo"] = d["DataDoc"], ["Valor"] = Num(d, "TotalDocumento") })));
+            R("POST", D4 + "Liquidacoes/documentos", Env.ServerRequest, p => new JArray(Liquidacoes(d => d["Liquida"] is JArray l && l.Any(x => Textos(p.Body).Contains((string)x)))
+                .Select(r => new JObject { ["Recibo"] = r, ["LinhaRecibo"] = LinhasLiquidacao(d => Igual(d, "IDdoc", S(r, "IdRecibo"))) })));
             R("GET", D2 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => d.Value<bool>("Anulado"))));
             R("POST", D4 + "EstadoDocumentos", Env.ServerRequest, p => Estados(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc")) && (d.Value<bool?>("Anulado") == true || Num(d, "ValorPendente") == 0))));
             R("POST", D2 + "GetValorPendente", Env.ServerRequest, p => new JArray(Docs(d => Textos(p.Body).Contains(S(d, "IDdoc"))).Select(d =>
@@ -427,19 +427,39 @@ namespace Stubs
             ["CodEntidade"] = S(d, "Cliente.CodEntidade"), ["NIFFaturacao"] = S(d, "Cliente.NIFFaturacao")
         }));
 
+        /// <summary>-1 for a credit-nature document type (tiposDocumento, Natureza "C"): the ERP's statement signs those totals negative.</summary>
+        double Sinal(JObject d) => Linhas("tiposDocumento").Any(t => Igual(t, "Documento", S(d, "TipoDocumento")) && Igual(t, "Natureza", "C")) ? -1 : 1;
+
         JArray Extrato(Func<JObject, bool> cond) => new JArray(Docs(cond).Select(d => new JObject
         {
-            ["IdDoc"] = S(d, "IDdoc"), ["Documento"] = S(d, "DescricaoDoc"), ["Total"] = Num(d, "TotalDocumento"), ["Pendente"] = Num(d, "ValorPendente"),
+            ["IdDoc"] = S(d, "IDdoc"), ["Documento"] = S(d, "DescricaoDoc"), ["Total"] = Sinal(d) * Num(d, "TotalDocumento"), ["Pendente"] = Num(d, "ValorPendente"),
             ["DataDoc"] = d["DataDoc"], ["DataVenc"] = d["DataVencimento"], ["Nif"] = S(d, "Cliente.Nif"), ["TipoDoc"] = S(d, "TipoDocumento"), ["Serie"] = S(d, "Serie"),
             ["Numero"] = Int(S(d, "Numero")), ["NomeCliente"] = S(d, "Cliente.Nome"), ["ModoPag"] = S(d, "ModoPag"), ["Anulado"] = d.Value<bool?>("Anulado") == true,
             ["CodEntidade"] = S(d, "Cliente.CodEntidade"), ["NIFFaturacao"] = S(d, "Cliente.NIFFaturacao")
+        }));
+
+        /// <summary>ContaCorrenteEstruturada: per customer NIF a header with the totals and one line per document with its running balance.</summary>
+        JArray ExtratoPorCliente(Func<JObject, bool> cond) => new JArray(Docs(cond).GroupBy(d => S(d, "Cliente.Nif")).Select(g =>
+        {
+            double saldo = 0;
+            var linhas = new JArray(g.Select(d =>
+            {
+                double v = d.Value<bool?>("Anulado") == true ? 0 : Sinal(d) * Num(d, "TotalDocumento");
+                saldo += v;
+                return new JObject { ["IdDoc"] = S(d, "IDdoc"), ["Documento"] = S(d, "DescricaoDoc"), ["TipoDoc"] = S(d, "TipoDocumento"), ["Serie"] = S(d, "Serie"),
+                    ["Numero"] = Int(S(d, "Numero")), ["DataDoc"] = d["DataDoc"], ["Debito"] = Math.Max(v, 0), ["Credito"] = Math.Max(-v, 0), ["Saldo"] = saldo,
+                    ["Pendente"] = Num(d, "ValorPendente"), ["NifCliente"] = g.Key, ["NomeCliente"] = S(d, "Cliente.Nome"), ["CodEntidade"] = S(d, "Cliente.CodEntidade") };
+            }).ToList());
+            return new JObject { ["LinhaCabecalho"] = new JObject { ["NifCliente"] = g.Key, ["NomeCliente"] = S(g.First(), "Cliente.Nome"), ["CodEntidade"] = S(g.First(), "Cliente.CodEntidade"),
+                ["Debito"] = linhas.Sum(l => (double)l["Debito"]), ["Credito"] = linhas.Sum(l => (double)l["Credito"]), ["Saldo"] = saldo }, ["LinhasDetalhe"] = linhas };
         }));
 
         static JObject Historico(JObject d) => new JObject
         {
             ["Iddoc"] = S(d, "IDdoc"), ["Entidade"] = S(d, "Cliente.CodEntidade"), ["TipoDoc"] = S(d, "TipoDocumento"), ["NumDoc"] = Int(S(d, "Numero")), ["DataDoc"] = d["DataDoc"],
             ["DataVenc"] = d["DataVencimento"], ["ValorTotal"] = Num(d, "TotalDocumento"), ["ModoPag"] = S(d, "ModoPag"), ["Serie"] = S(d, "Serie"), ["TotalIva"] = Num(d, "TotalIva"),
-            ["Anulado"] = d.Value<bool?>("Anulado") == true, ["NomeEnt"] = S(d, "Cliente.Nome"), ["ValorPendente"] = Num(d, "ValorPendente")
+            ["Anulado"] = d.Value<bool?>("Anulado") == true, ["NomeEnt"] = S(d, "Cliente.Nome"), ["ValorPendente"] = Num(d, "ValorPendente"),
+            ["NIF"] = S(d, "Cliente.Nif")
         };
 
         JObject HistoricoSige(JObject d)
@@ -492,7 +512,7 @@ namespace Stubs
             var orig = Doc(S(l, "IDDoc"));
             return new JObject
             {
-                ["IdRecibo"] = S(r, "IDdoc"), ["Entidade"] = S(r, "Cliente.CodEntidade"), ["TipoDoc"] = S(r, "TipoDocumento"), ["Serie"] = S(r, "Serie"), ["NumDoc"] = Int(S(r, "Numero")),
+                ["IdRecibo"] = S(r, "IDdoc"), ["id"] = S(r, "IDdoc"), ["Entidade"] = S(r, "Cliente.CodEntidade"), ["TipoDoc"] = S(r, "TipoDocumento"), ["Serie"] = S(r, "Serie"), ["NumDoc"] = Int(S(r, "Numero")),
                 ["DataRecibo"] = r["DataDoc"], ["ValorRecibo"] = Num(r, "TotalDocumento"), ["ValorRecebido"] = Num(l, "Valor"), ["ValorPendente"] = Num(orig, "ValorPendente"),
                 ["TipoDocOrig"] = S(orig, "TipoDocumento"), ["SerieOrig"] = S(orig, "Serie"), ["NumDocOrig"] = Int(S(orig, "Numero")), ["IdDoc"] = S(l, "IDDoc")
             };

@@ -64,7 +64,8 @@ namespace Faturacao.Tests
             return ag;
         }
 
-        /// <summary>As the host bills an agenda: documents grouped by responsible, issued, then recovered onto the agenda lines.</summary>
+        /// <summary>As the host bills an agenda: documents grouped by responsible, issued, then recovered onto the agenda lines;
+        /// returns the issued documents.</summary>
         static List<Documento> Fatura(Agenda ag, AcessoServico ac, Dictionary<int, Artigos> produtos, Dictionary<int, Responsavel> resps)
         {
             var srv = new AgendaService();
@@ -74,9 +75,10 @@ namespace Faturacao.Tests
             fs.AtribuirGuidsDocumentosLinhaAgenda(docs, ac);
             foreach (var l in linhas) srv.SaveLinhaAgenda(l, "t");
             var ws = new WsFaturacaoDocumentosV2(ac);
-            foreach (var d in docs) { var r = ws.CriaDocumento(d, TestHost.Cnn, "t"); Assert.True(r.Success, r.Message); }
+            var criados = docs.Select(d => ws.CriaDocumento(d, TestHost.Cnn, "t")).ToList();
+            Assert.All(criados, r => Assert.True(r.Success, r.Message));
             srv.VerificaRecuperaDocumentos(new List<Agenda> { ag }, TestHost.Cnn, ac, false, "t");
-            return docs;
+            return criados.Select(r => r.Dados).ToList();
         }
 
         [Fact]
@@ -115,6 +117,8 @@ namespace Faturacao.Tests
             semDoc.NC = true; semDoc.ValorNC = 20; semDoc.AgendaID = ag.ID;
             srv.SaveLinhaAgenda(semDoc, "t");
 
+            var grupoNC = Assert.Single(fs.DevLinhasAgendaAgrupada(ag, TestHost.Cnn, false), g => g.SaoNotasDeCredito);
+            Assert.Equal(-20, grupoNC.LinhaPrincipal.Valor);
             Assert.Empty(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, false, "NC"));
             var nc = Assert.Single(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, true, "NC"));
             Assert.Equal(credito.IDdoc, nc.NumDocOriginal);
@@ -123,6 +127,88 @@ namespace Faturacao.Tests
             var r = new WsFaturacaoDocumentosV2(ac).CriaDocumento(nc, TestHost.Cnn, "t");
             Assert.True(r.Success, r.Message);
             Assert.Equal("NC", r.Dados.TipoDocumento);
+        }
+
+        [Fact]
+        public void ContaCorrente_Extrato_LinhasPendentesELiquidadas_RecebimentosPorModo()
+        {
+            var ac = TestHost.GravaAcessoFaturacao();
+            var ag = AgendaComResponsaveis(8301, out var produtos, out var resps);
+            var docs = Fatura(ag, ac, produtos, resps);
+            Documento ana = docs.Single(d => d.TotalDocumento == 78), rui = docs.Single(d => d.TotalDocumento == 52);
+            var pago = new DateTime(2024, 11, 13);
+            Assert.True(new DocumentosBaseV3(ac).GravaModoPagamento(new ModosPagamento("MB", "Multibanco", "")).Success);
+            Assert.NotNull(new WsFaturacaoDocumentosV2(ac).CriaRecibo(new List<Documento> { ana }, "MB", "A", "RE", out string msg, "", pago, "t", "", ""));
+            var fs = new FaturacaoService();
+
+            var cc = Assert.Single(fs.GetContaCorrenteGeral(TestHost.Cnn, ana.Cliente.Nif, Out, pago, true, false));
+            Assert.Equal((78.0, 78.0, 0.0), (cc.LinhaCabecalho.Debito, cc.LinhaCabecalho.Credito, cc.LinhaCabecalho.Saldo));
+            Assert.Equal(new[] { "FA", "RE" }, cc.LinhasDetalhe.Select(l => l.TipoDoc));
+            Assert.Equal(2, cc.LinhasDetalhe[0].ListaPen.Count);
+            Assert.StartsWith("FA A\\" + ana.Numero, cc.LinhasDetalhe[1].Obs);
+
+            var porNif = fs.GetContaCorrenteGeralByNIF(TestHost.Cnn, rui.Cliente.Nif);
+            Assert.True(porNif.Success, porNif.Message);
+            Assert.Equal(52, Assert.Single(porNif.Dados).LinhaCabecalho.Saldo);
+            new DocumentosGeralService().SaveDocumentoIncobravel("FA", "A", rui.Numero, "t");
+            var semIncobravel = Assert.Single(fs.GetContaCorrenteGeralByNIF(TestHost.Cnn, rui.Cliente.Nif).Dados);
+            Assert.Equal((0.0, 0), (semIncobravel.LinhaCabecalho.Saldo, semIncobravel.LinhasDetalhe.Count));
+
+            var hist = fs.GetDicIdDocDocumentosHistorico(TestHost.Cnn, new DadosFiltro(new List<string> { ana.IDdoc }))[ana.IDdoc];
+            fs.GravaDocumentoVendaNaAgenda(hist, ag.ID, ac, TestHost.Cnn, "t", 8301);
+            Assert.Equal(0, new DocumentosGeralService().GetContaCorrenteAgenda(ag.ID, ac).Where(c => c.NifCliente == ana.Cliente.Nif).Sum(c => c.Saldo));
+
+            var pendentes = fs.GetDcNifLinhasPendendentes(TestHost.Cnn);
+            Assert.Equal(2, pendentes[rui.Cliente.Nif].Count);
+            Assert.False(pendentes.ContainsKey(ana.Cliente.Nif));
+            Assert.Equal(78, Assert.Single(fs.GetDcIdDocLinhasLiquidacao(TestHost.Cnn)[ana.IDdoc]).ValorRecebido);
+
+            var mapa = Assert.Single(fs.GetMapaRecebimentosModoPagamento(TestHost.Cnn, pago, pago, "0", true));
+            Assert.Equal(("Multibanco", 78.0, ana.Cliente.Nif), (mapa.ModoPag, mapa.Total, mapa.Nif));
+        }
+
+        [Fact]
+        public void CriaLinhas_ValorRepartidoPelasQuotas_OResponsavelDoProdutoFicaComTudo()
+        {
+            var srv = new AgendaService();
+            var ag = new Agenda(5, 2024, 1, "");
+            static Responsavel R(int id, double perc, params int[] produtos) => new Responsavel { Id = id, ContribuicaoPerc = perc, IdsProdutos = produtos.ToList() };
+            var linha = Linha(1, 7, Out, 0, 50);
+
+            var repartidas = srv.CriaLinhas(ag, linha, new List<Responsavel> { R(1, 70), R(2, 30), R(3, 0) }, null);
+            Assert.Equal(new[] { (1, 35.0), (2, 15.0) }, repartidas.Select(l => (l.IdResponsavel, l.Valor)));
+            Assert.Equal((2, 50.0), srv.CriaLinhas(ag, linha, new List<Responsavel> { R(1, 70), R(2, 30, 7) }, null).Select(l => (l.IdResponsavel, l.Valor)).Single());
+            Assert.Equal(0, Assert.Single(srv.CriaLinhas(ag, linha, new List<Responsavel> { R(3, 0) }, null)).IdResponsavel);
+            linha.LinhaGuid = "pedido";
+            Assert.Null(srv.CriaLinhas(ag, linha, new List<Responsavel>(), null));
+        }
+
+        [Fact]
+        public void PedidoQueOServicoNaoProcessou_LinhaVoltaASerFaturavel()
+        {
+            var ac = TestHost.GravaAcessoFaturacao();
+            var srv = new AgendaService();
+            var ag = new Agenda(0, 2024, 8401, "218401009");
+            var linha = Linha(1, 7, Out, 0);
+            linha.LinhaGuid = Guid.NewGuid().ToString();
+            srv.SaveAgenda(ag, new List<LinhaAgenda> { linha }, "t");
+
+            Assert.Empty(srv.VerificaRecuperaDocumentos(new List<Agenda> { ag }, TestHost.Cnn, ac, false, "t"));
+            Assert.Equal("", Assert.Single(srv.GetLinhasAgendas(ag.ID)).LinhaGuid);
+        }
+
+        [Fact]
+        public void SemDadosDeAcesso_ContaCorrenteNaoChamaOServico()
+        {
+            var api = new AcessoAoServico(TestHost.Cnn);
+            try
+            {
+                api.Save(new AcessoServico(1, TestHost.NifEscola, "", TestHost.Invoicing.Url, false, false));
+                var r = new FaturacaoService().GetContaCorrenteGeralByNIF(TestHost.Cnn, "213000001");
+                Assert.Equal((false, "Sem dados de acesso"), (r.Success, r.Message));
+                Assert.Empty(new FaturacaoService().GetContaCorrenteGeral(TestHost.Cnn, "213000001", Out, Nov, true, false));
+            }
+            finally { TestHost.GravaAcessoFaturacao(); }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Faturacao.DBASE;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -45,6 +46,7 @@ namespace Faturacao.Tests
         public static AcessoServico GravaAcessoFaturacao()
         {
             Invoicing.SetAcesso(NifEscola, SecretEscola);
+            Invoicing.SetReference("tiposDocumento", new[] { ("FA", "D"), ("FR", "D"), ("NC", "C"), ("RE", "C") }.Select(t => new { Documento = t.Item1, Natureza = t.Item2 }));
             var ac = new AcessoServico(1, NifEscola, SecretEscola, Invoicing.Url, false, false);
             ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Fatura, "D", true));
             ac.TipoDocs.Add(new ConfigTipoDoc("FR", "FR", "Fatura recibo", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.FaturaRecibo, "D", true));
