@@ -51,20 +51,20 @@ namespace Stubs
 
             // ---- families, subfamilies, products (ERP) ----
             R("GET", P + "Familias", Env.ServerRequest, p => Lista(Linhas("familias")));
-            R("POST", P + "SetFamilia", Env.ServerRequest, p => Guarda("familias", (JObject)p.Body, "Familia").DeepClone());
+            R("POST", P + "SetFamilia", Env.ServerRequest, p => Guarda("familias", (JObject)p.Body, "Familia").DeepClone(), sucesso: "");
             R("POST", P + "ApagarFamilia", Env.ServerRequest, p =>
             {
                 if (Linhas("subfamilias").Any(s => Igual(s, "Familia", S(p.Body, "Familia")))) throw new Falha("A família tem subfamílias");
                 return Apaga("familias", f => Igual(f, "Familia", S(p.Body, "Familia"))) + " família(s) apagada(s)";
-            });
+            }, sucesso: "");
             R("GET", P + "SubFamilias", Env.ServerRequest, p => Lista(Linhas("subfamilias")));
             R("POST", P + "SetSubFamilia", Env.ServerRequest, p =>
             {
                 if (!Linhas("familias").Any(f => Igual(f, "Familia", S(p.Body, "Familia")))) throw new Falha("Família " + S(p.Body, "Familia") + " não existe");
                 return Guarda("subfamilias", (JObject)p.Body, "Familia", "SubFamilia").DeepClone();
-            });
+            }, sucesso: "");
             R("POST", P + "ApagarSubFamilia", Env.ServerRequest, p =>
-                Apaga("subfamilias", s => Igual(s, "Familia", S(p.Body, "Familia")) && Igual(s, "SubFamilia", S(p.Body, "SubFamilia"))) + " subfamília(s) apagada(s)");
+                Apaga("subfamilias", s => Igual(s, "Familia", S(p.Body, "Familia")) && Igual(s, "SubFamilia", S(p.Body, "SubFamilia"))) + " subfamília(s) apagada(s)", sucesso: "");
             R("POST", P + "Produtos/Get/Lista", Env.ServerRequest, p => Lista(Linhas("produtos").Where(x => Textos(p.Body).Contains(S(x, "Referencia")))));
             R("GET", P + "Produtos/GetLista", Env.ServerRequest, p => Lista(Linhas("produtos")));
             R("GET", P + "Produtos/Get/Todos", Env.ServerRequest, p => Lista(Linhas("produtos")));

@@ -33,6 +33,8 @@ namespace Stubs
             public string[] Partes;
             public Env Env;
             public bool Publica;
+            /// <summary>The Message of a successful reply (the family writes answer an empty one: their callers take any text as an error).</summary>
+            public string Sucesso;
             public Func<Pedido, object> Trata;
             public int Capturas => Partes.Count(x => x == "{}");
         }
@@ -144,7 +146,7 @@ namespace Stubs
 
                 object dados;
                 bool ok = true;
-                string msg = "Sucesso";
+                string msg = rota.Sucesso;
                 lock (trinco)
                 {
                     try { dados = rota.Trata(p); }
@@ -188,9 +190,9 @@ namespace Stubs
                 return acessos.TryGetValue(par.Substring(0, i), out var s) && s == par.Substring(i + 1) && s != "";
         }
 
-        void R(string verbo, string padrao, Env env, Func<Pedido, object> trata, bool publica = false)
+        void R(string verbo, string padrao, Env env, Func<Pedido, object> trata, bool publica = false, string sucesso = "Sucesso")
         {
-            rotas.Add(new Rota { Verbo = verbo, Partes = padrao.Trim('/').Split('/'), Env = env, Trata = trata, Publica = publica });
+            rotas.Add(new Rota { Verbo = verbo, Partes = padrao.Trim('/').Split('/'), Env = env, Trata = trata, Publica = publica, Sucesso = sucesso });
         }
 
         // ---- the kept collections and the reference tables ----

@@ -44,6 +44,21 @@ namespace Faturacao.Tests
         /// <summary>Builds an API object as the host does (runs the set-up when it is due).</summary>
         public static void ConstructApi(string cnn) => new HostApi(cnn);
 
+        /// <summary>The school's account in the invoicing stand-in (access record 1).</summary>
+        public const string NifEscola = "509000001", SecretEscola = "escola-s3gredo";
+
+        /// <summary>Access record 1, saved on first use with the school's account that the invoicing stand-in accepts.</summary>
+        public static AcessoServico Acesso1()
+        {
+            var aas = new API.V1.AcessoAoServico(Cnn);
+            if (aas.Get(1) == null)
+            {
+                Invoicing.SetAcesso(NifEscola, SecretEscola);
+                aas.Save(new AcessoServico(0, NifEscola, SecretEscola, Invoicing.Url, false, false));
+            }
+            return aas.Get(1);
+        }
+
         /// <summary>A new SQLite database made from src/DAL/Schema.sql; returns its connection string.</summary>
         public static string NewDatabase()
         {
