@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.IO;
 using Faturacao.API.V2;
+using Faturacao.ExternalServices;
+using Faturacao.ExternalServices.Domain;
 using Faturacao.Services;
 using Xunit;
 
@@ -9,14 +11,36 @@ namespace Faturacao.Tests
 {
     public class SepaDebitTests
     {
+        const string IBAN = "PT50000201231234567890154", BIC = "CGDIPTPL";
+
+        static DadosCredor Credor() => new DadosCredor(0, "Escola", "PT12ZZZ123456", IBAN, BIC);
+
+        static LinhasRemessasBanc Linha(string Mandato, string Estado) =>
+            new LinhasRemessasBanc(0, "D" + Mandato, "FT", "A", 1, "2" + Mandato, Mandato, "Ana", IBAN, BIC, 10, Estado, new DateTime(2023, 9, 1), Estado);
+
+        static string Valida(Action<SEPAValidator> valida)
+        {
+            string msg = null;
+            var v = new SEPAValidator();
+            v.MostraResultados += (s, e) => msg = (string)s;
+            valida(v);
+            return msg;
+        }
+
         [Fact]
-        public void Credor_GuardadoAtualizadoELido()
+        public void Credor_GuardadoELido_IdentificadorInvalidoRecusado()
         {
             var db = new DadosDoCredor(TestHost.Cnn);
-            var c = db.Save(new DadosCredor(0, "Escola", "PT12ZZZ123456", "PT50000201231234567890154", "CGDIPTPL"));
-            c.NomeCredor = "Escola B";
+            db.Save(Credor());
+            var c = db.Get(1);
+            var fs = new FaturacaoService();
+            Assert.Empty(fs.ValidaContasBancarias(new List<string> { "-" }, TestHost.Cnn));
+            c.NumSEPA = " ";
             db.Save(c);
-            Assert.Equal("Escola B", db.Get(c.Id).NomeCredor);
+            var erros = fs.ValidaContasBancarias(new List<string> { "-" }, TestHost.Cnn);
+            c.NumSEPA = "PT12ZZZ123456";
+            db.Save(c);
+            Assert.Equal(new[] { "O Nº de identificação de credor CEPA é inválido." }, erros);
         }
 
         [Fact]
@@ -37,11 +61,51 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void FichSEPA_GuardadoGanhaMsgIdComOId()
+        public void Remessa_DeDocumentos_GeraFicheiroSEPAValido_RegistadoEPresoARemessa()
         {
-            var db = new FichSEPA(TestHost.Cnn);
-            var f = db.Save(new FicheiroSEPA(0, "x.xml", new DateTime(2024, 3, 5, 14, 7, 9), "/tmp/x.xml"));
-            Assert.Equal("20240305140709-" + f.Id, db.Get(f.Id).MsgId);
+            var cnn = TestHost.Cnn;
+            new DadosDoCredor(cnn).Save(Credor());
+            new MandatosCliente(cnn).Save(new Mandatos { NIF = "222222222", NumAutorizacao = "M-REM", IBAN = IBAN, BIC = BIC, AutorizacaoAtiva = true, DataAssinatura = new DateTime(2023, 9, 1) });
+            var acesso = new AcessoServico { TipoDocs = new List<ConfigTipoDoc> { new ConfigTipoDoc { CodTipoDoc = "FT", TipoIdent = TipoDoc.Fatura } } };
+            Documento Doc(string id, string nif) => new Documento { IDdoc = id, TipoDocumento = "FT", Serie = "A", Numero = 12, TotalDocumento = 10.005, DataVencimento = new DateTime(2024, 3, 11), NifResponsavel = "", Cliente = new DadosCliente { Nif = nif, Nome = "Ana" } };
+
+            var fs = new FaturacaoService();
+            var rem = fs.CriaRemessaComBaseDocumentos(new List<Documento> { Doc("DOC-1", "222222222"), Doc("DOC-2", "299999999") }, 2023, cnn, acesso);
+            var db = new RemessasBanco(cnn);
+            rem = db.Save(rem);
+            Assert.Equal("TFTSAN12", Assert.Single(rem.LinhasRem).Referencia);
+            Assert.Contains(db.GetPagasAno(2023), x => x.Id == rem.Id);
+            Assert.Contains(db.GetEntreDatasRemessa(DateTime.Today, DateTime.Today), x => x.Id == rem.Id);
+
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var fich = fs.GerarSepaCobranca(ref rem, dir, cnn, "500000000");
+            Assert.Equal(fich.Id, db.Get(rem.Id).IdFicheiro);
+            Assert.Equal(fich.MsgId, new FichSEPA(cnn).Get(fich.Id).MsgId);
+            Assert.StartsWith(Path.Combine(dir, "FICHEIROS_SEPA"), fich.PathFile);
+            Assert.Contains("<InstdAmt Ccy=\"EUR\">10.01</InstdAmt>", File.ReadAllText(fich.PathFile));
+            Assert.Equal("", Valida(v => v.ValidarSEPA(fich.PathFile)));
+            Assert.False(db.PodeApagar(rem.Id));
+
+            var semData = fs.GerarSepaXMLCobrancaPrevisao(ref rem, cnn, "500000000").Replace("<ReqdColltnDt>2024-03-11</ReqdColltnDt>", "");
+            Assert.Contains("ReqdColltnDt", Valida(v => v.ValidarSEPA_XML(semData)));
+        }
+
+        [Fact]
+        public void ValidaDataCobranca_RecusaSegundaInicialEDataAntesDoPrazo()
+        {
+            var cnn = TestHost.Cnn;
+            var feita = new RemessaBancaria(2024, DateTime.Today, 10, new DateTime(2024, 3, 1));
+            feita.LinhasRem.Add(Linha("M-DATA", "FRST"));
+            new RemessasBanco(cnn).Save(feita);
+
+            var nova = new RemessaBancaria(2024, DateTime.Today, 30, new DateTime(2024, 3, 3));
+            nova.LinhasRem.AddRange(new[] { Linha("M-DATA", "RCUR"), Linha("M-NOVO", "FRST"), Linha("M-NOVO", "FRST") });
+            var nifs = new List<string>();
+            var erros = new FaturacaoService().ValidaDataCobranca(nova, cnn, ref nifs);
+            Assert.Equal(2, erros.Count);
+            Assert.Contains("mais que uma cobrança INICIAL", erros[0]);
+            Assert.EndsWith("a partir de 05-03-2024", erros[1]);
+            Assert.Equal(new List<string> { "2M-NOVO", "2M-DATA" }, nifs);
         }
 
         [Fact]
