@@ -39,10 +39,8 @@ namespace Faturacao.Tests
         /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
         public static Stubs.InvoicingServer Invoicing => invoicing.Value;
 
-        public const string NifEscola = "509000017", SecretEscola = "s3gredo-escola";
-
-        /// <summary>Access record 1 saved through API.V1.AcessoAoServico, as the host's settings page does: a NIF/secret the
-        /// invoicing stand-in accepts, its address, and the document types FA, FR, NC and RE with series "A".</summary>
+        /// <summary>Access record 1 saved through API.V1.AcessoAoServico, as the host's settings page does: the school's account
+        /// (NifEscola/SecretEscola), the stand-in's address, and the document types FA, FR, NC and RE with series "A".</summary>
         public static AcessoServico GravaAcessoFaturacao()
         {
             Invoicing.SetAcesso(NifEscola, SecretEscola);
