@@ -54,11 +54,11 @@ namespace Faturacao.Services
             ListaDocumentos = ListaDocumentos.OrderBy(x => x.Nif).ToList();
 
             var dg = new DocumentosGeralService();
-            // Set keys have the form "IdSerie|TipoDoc". A document is hidden only when both its
+            // Set keys have the form of SerieConfig.CriaChave ("TipoDoc/Serie"). A document is hidden only when both its
             // series and its type match an entry.
             var hNaoMostrar = dg.GetHashSerieConfigMostrarNaContaCorrente(false);
             if (hNaoMostrar.Count > 0)
-                ListaDocumentos.RemoveAll(x => hNaoMostrar.Contains(x.IdSerie + "|" + x.TipoDoc));
+                ListaDocumentos.RemoveAll(x => hNaoMostrar.Contains(DBASE.Models.Documentos.SerieConfig.CriaChave(x.TipoDoc, x.IdSerie)));
 
             var hoje = DateTime.Now;
 

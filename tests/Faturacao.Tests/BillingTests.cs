@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Faturacao.API.V1;
 using Faturacao.DBASE.Models.Agenda;
+using Faturacao.DBASE.Models.Documentos;
 using Faturacao.DBASE.Services.Agendas;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.ExternalServices.Domain;
@@ -117,7 +118,7 @@ namespace Faturacao.Tests
             semDoc.NC = true; semDoc.ValorNC = 20; semDoc.AgendaID = ag.ID;
             srv.SaveLinhaAgenda(semDoc, "t");
 
-            var grupoNC = Assert.Single(fs.DevLinhasAgendaAgrupada(ag, TestHost.Cnn, false), g => g.SaoNotasDeCredito);
+            var grupoNC = Assert.Single(fs.DevLinhasAgendaAgrupada(ag, TestHost.Cnn, true), g => g.SaoNotasDeCredito);
             Assert.Equal(-20, grupoNC.LinhaPrincipal.Valor);
             Assert.Empty(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, false, "NC"));
             var nc = Assert.Single(fs.GeraListaNotasDeCredito(Nov, new List<Agenda> { ag }, TestHost.Cnn, true, "NC"));
@@ -146,6 +147,10 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { "FA", "RE" }, cc.LinhasDetalhe.Select(l => l.TipoDoc));
             Assert.Equal(2, cc.LinhasDetalhe[0].ListaPen.Count);
             Assert.StartsWith("FA A\\" + ana.Numero, cc.LinhasDetalhe[1].Obs);
+            var series = new DocumentosGeralService();
+            series.SaveSerieConfig(new SerieConfig(0, "RE", "A", true, false), "t");
+            Assert.Equal("FA", Assert.Single(Assert.Single(fs.GetContaCorrenteGeral(TestHost.Cnn, ana.Cliente.Nif, Out, pago, false, true)).LinhasDetalhe).TipoDoc);
+            series.SaveSerieConfig(new SerieConfig(0, "RE", "A", true, true), "t");
 
             var porNif = fs.GetContaCorrenteGeralByNIF(TestHost.Cnn, rui.Cliente.Nif);
             Assert.True(porNif.Success, porNif.Message);
