@@ -13,7 +13,7 @@ namespace Faturacao.Tests
     /// <summary>FaturacaoService's printing, statistics, fines, payment notes, VAT and the host-table look-ups, as the host calls them.</summary>
     public class ServicesTests
     {
-        readonly AcessoServico ac = TestHost.GravaAcessoServicos();
+        readonly AcessoServico ac = TestHost.GravaAcessoFaturacao();
 
         Documento Emite(string nif, double valor, DateTime data, string tipo = "FA", string refProduto = "P1")
         {
