@@ -109,8 +109,7 @@ namespace Faturacao.Tests
         [Fact]
         public void Multas_PendentesVencidosPorEscalao_SemNotasDeCreditoNemArtigosDesconhecidos_MultasEmitidas()
         {
-            if (!new ArtigosServicos(TestHost.Cnn).Get(false).Any(a => a.Referencia == "PROP-MULTA"))
-                new ArtigosServicos(TestHost.Cnn).Save(new Artigos { Referencia = "PROP-MULTA", Descricao = "Propina" });
+            new ArtigosServicos(TestHost.Cnn).Save(new Artigos { Referencia = "PROP-MULTA", Descricao = "Propina" });
             MultasSo(new Multa { DiaDe = 1, DiaAte = 30, Taxa = 10 }, new Multa { DiaDe = 31, ByMontante = true, Montante = 25 });
             var hoje = DateTime.Today;
             var recente = Emite("213000010", 200, hoje.AddDays(-10), refProduto: "PROP-MULTA");
@@ -170,7 +169,10 @@ namespace Faturacao.Tests
             Assert.Null(srv.GetNumeroProcessoNifAluno(TestHost.Cnn, 95002));
             Assert.Equal("4711", srv.GetNumeroProcessoAlunoVendas(fa.IDdoc, ""));
             Assert.Equal("4711", srv.GetNumeroProcessoAlunoRecibos(rec.IDdoc, ""));
+            new DBASE.Services.Documentos.DocumentosPendentesCCService().SaveDocumento(new DBASE.Models.Documentos.DocumentoPendenteCC { ExternalIDdoc = "cc-215", NIFEntidade = "215000010" }, "ana");
+            Assert.Equal("4711", srv.GetNumeroProcessoAlunoDocsCC("cc-215", ""));
             Assert.Equal("", srv.GetNumeroProcessoAlunoVendas("", "0"));
+            Assert.Equal("", srv.GetNumeroProcessoAlunoDocsCC("nao-existe", ""));
         }
 
         [Fact]
