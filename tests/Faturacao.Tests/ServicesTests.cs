@@ -125,6 +125,10 @@ namespace Faturacao.Tests
             Assert.All(res, r => Assert.True(r.Sucesso, r.Mensagem));
             var multas = new DBASE.Services.Documentos.DocumentosVendaService().GetDocumentosMulta();
             Assert.Equal(docs.Select(d => d.IdDoc), res.Select(r => multas.Single(m => m.IDdocMultaGerada == r.IdDoc).IDdocOrigMulta));
+            // fines are known by the fines table or, for the others, by a line of the fines product
+            var multaAvulsa = Emite("213000010", 5, hoje, refProduto: FaturacaoService.CODPRODUTO_MULTAS);
+            var ids = new List<string> { res[0].IdDoc, res[1].IdDoc, multaAvulsa.IDdoc, recente.IDdoc };
+            Assert.Equal(ids.Take(3).ToHashSet(), new FaturacaoService().GetIdsDocumentosMultas(ac, ids));
 
             MultasSo();
             Assert.Equal("Falta configurar as multas", Assert.Single(srv.CriarMultas("A", docs, "ana", "FA")).Mensagem);
