@@ -55,7 +55,8 @@ namespace Faturacao.Tests
         [Fact]
         public void Series_PorDefeitoSoNosPlanosSemSeries_RecalcularRepoeTodas()
         {
-            var ac = new AcessoServico(1, "231000009", "s", "", false, false);
+            var ac = TestHost.Acesso1();
+            ac.TipoDocs.RemoveAll(t => t.CodTipoDoc == "FA");
             ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ModuloFaturacao.Vendas, TipoDoc.Fatura, "D", true));
             new AcessoAoServico(TestHost.Cnn).Save(ac);
             int sem = planos.Save(new PlanoPagamento(0, "Sem séries", 2032, new List<LinhasPlano>()));

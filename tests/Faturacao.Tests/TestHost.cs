@@ -38,6 +38,10 @@ namespace Faturacao.Tests
         /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
         public static Stubs.InvoicingServer Invoicing => invoicing.Value;
 
+        /// <summary>As the host, the connections are set before any call: the document store binds to the first one it sees.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void SetUpFirst() => _ = Cnn;
+
         /// <summary>The shared database, set up on first use as the host does.</summary>
         public static string Cnn => shared.Value;
 
