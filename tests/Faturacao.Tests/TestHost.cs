@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Faturacao.DBASE;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -41,6 +42,22 @@ namespace Faturacao.Tests
         /// <summary>As the host, the connections are set before any call: the document store binds to the first one it sees.</summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void SetUpFirst() => _ = Cnn;
+
+        /// <summary>Access record 1 saved through API.V1.AcessoAoServico, as the host's settings page does: the school's account
+        /// (NifEscola/SecretEscola), the stand-in's address, and the document types FA, FR, NC and RE with series "A".</summary>
+        public static AcessoServico GravaAcessoFaturacao()
+        {
+            Invoicing.SetAcesso(NifEscola, SecretEscola);
+            Invoicing.SetReference("tiposDocumento", new[] { ("FA", "D"), ("FR", "D"), ("NC", "C"), ("RE", "C") }.Select(t => new { Documento = t.Item1, Natureza = t.Item2 }));
+            var ac = new AcessoServico(1, NifEscola, SecretEscola, Invoicing.Url, false, false);
+            ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Fatura, "D", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("FR", "FR", "Fatura recibo", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.FaturaRecibo, "D", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("NC", "NC", "Nota de crédito", "A", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.NotaCredito, "C", true));
+            ac.TipoDocs.Add(new ConfigTipoDoc("RE", "RE", "Recibo", "A", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Recibo, "C", true));
+            var api = new API.V1.AcessoAoServico(Cnn);
+            api.Save(ac);
+            return api.Get(1);
+        }
 
         /// <summary>The shared database, set up on first use as the host does.</summary>
         public static string Cnn => shared.Value;
