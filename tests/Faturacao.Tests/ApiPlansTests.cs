@@ -7,7 +7,6 @@ using Faturacao.DBASE.Models.Agenda;
 using Faturacao.DBASE.Models.Cliente;
 using Faturacao.DBASE.Services.Cliente;
 using Faturacao.DBASE.Services.Agendas;
-using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.Services;
 using Microsoft.Data.Sqlite;
@@ -55,10 +54,7 @@ namespace Faturacao.Tests
         [Fact]
         public void Series_PorDefeitoSoNosPlanosSemSeries_RecalcularRepoeTodas()
         {
-            var ac = TestHost.Acesso1();
-            ac.TipoDocs.RemoveAll(t => t.CodTipoDoc == "FA");
-            ac.TipoDocs.Add(new ConfigTipoDoc("FA", "FA", "Fatura", "A", ModuloFaturacao.Vendas, TipoDoc.Fatura, "D", true));
-            new AcessoAoServico(TestHost.Cnn).Save(ac);
+            TestHost.GravaAcessoFaturacao();
             int sem = planos.Save(new PlanoPagamento(0, "Sem séries", 2032, new List<LinhasPlano>()));
             var com = new PlanoPagamento(0, "Com séries", 2032, new List<LinhasPlano>());
             com.LstTiposSeries.Add(new SeriesDocs { TipoDoc = "FA", Serie = "X" });
