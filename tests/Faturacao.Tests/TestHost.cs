@@ -39,10 +39,6 @@ namespace Faturacao.Tests
         /// <summary>The invoicing web services' stand-in, started on first use, the access addresses pointed at it.</summary>
         public static Stubs.InvoicingServer Invoicing => invoicing.Value;
 
-        /// <summary>As the host, the connections are set before any call: the document store binds to the first one it sees.</summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void SetUpFirst() => _ = Cnn;
-
         /// <summary>Access record 1 saved through API.V1.AcessoAoServico, as the host's settings page does: the school's account
         /// (NifEscola/SecretEscola), the stand-in's address, and the document types FA, FR, NC and RE with series "A".</summary>
         public static AcessoServico GravaAcessoFaturacao()
