@@ -700,7 +700,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             WsService Ws = new WsService(DadosAcesso, "api/Primavera/Clientes/gravar/AlteraCodigoCliente");
 
             // The old code and the new code are sent together as one pair in the request body.
-            bd<string, string> bd = new bd<string, string>(codigoAntigo, codigoNovo);
+            APIBaseDTO<string, string> bd = new APIBaseDTO<string, string>(codigoAntigo, codigoNovo);
             return Ws.POST_DadosV1<string>(bd, null);
 
         }

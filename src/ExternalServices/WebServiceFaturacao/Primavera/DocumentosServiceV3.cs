@@ -447,7 +447,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             requestParms.Add("datafim", datafim.ToString("yyyyMMdd"));
 
             // Placeholder body for the POST, because the filter is carried in the parameters.
-            ed<string> ed = new ed<string>("");
+            ParametroWs<string> ed = new ParametroWs<string>("");
 
             return service.POST_DadosV1<List<SeriesDocs>>(ed, requestParms);
         }

@@ -202,7 +202,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             // The command text is sent as the second value, with an empty first value.
-            var ClasseBD = new bd<string, string>("", cmd);
+            var ClasseBD = new APIBaseDTO<string, string>("", cmd);
 
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(ClasseBD);
 
