@@ -8,9 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -40,15 +38,13 @@ namespace Stubs.Gateways
         public DateTime? PagoEm { get; set; }
     }
 
-    public class GatewaysServer : IDisposable
+    public class GatewaysServer : LoopbackServer
     {
         private const string DataHora = "dd-MM-yyyy HH:mm:ss";
-        private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
         private readonly Dictionary<string, string> _tokens = new Dictionary<string, string>();
         private int _seq;
 
-        public string Url { get; }
         public string UrlIfthenpayPagamentos => Url + "IfmbWS/IfmbWS.asmx/getPaymentsJson";
         public string UrlMBWay => Url + "ifthenpaymbw.asmx";
         public string UrlEupago => Url + "eupago";
@@ -59,18 +55,6 @@ namespace Stubs.Gateways
 
         public List<ReferenciaGateway> Referencias { get; } = new List<ReferenciaGateway>();
         public List<PedidoMBWay> PedidosMBWay { get; } = new List<PedidoMBWay>();
-
-        public GatewaysServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            Task.Run(Loop);
-        }
 
         /// <summary>A reference the gateway issued (Eupago, IZIpay) or an MB WAY request id, paid now.</summary>
         public void MarcaPago(string referenciaOuPedido)
@@ -92,19 +76,7 @@ namespace Stubs.Gateways
                 Referencias.Add(new ReferenciaGateway { Gateway = "IFThenPay", Id = (++_seq).ToString(), Entidade = entidade, Referencia = referencia.Replace(" ", ""), Valor = valor, Criada = data, PagaEm = data });
         }
 
-        private async Task Loop()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try { Responde(ctx); }
-                catch (Exception ex) { Envia(ctx, 500, "text/plain", ex.Message); }
-            }
-        }
-
-        private void Responde(HttpListenerContext ctx)
+        protected override void Handle(HttpListenerContext ctx)
         {
             var req = ctx.Request;
             string path = req.Url.AbsolutePath;
@@ -257,20 +229,7 @@ namespace Stubs.Gateways
 
         private static void Json(HttpListenerContext ctx, int status, object o) => Envia(ctx, status, "application/json", JsonConvert.SerializeObject(o));
 
-        private static void Envia(HttpListenerContext ctx, int status, string tipo, string texto)
-        {
-            byte[] buf = Encoding.UTF8.GetBytes(texto);
-            ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = tipo + "; charset=utf-8";
-            ctx.Response.ContentLength64 = buf.Length;
-            ctx.Response.OutputStream.Write(buf, 0, buf.Length);
-            ctx.Response.Close();
-        }
+        private static void Envia(HttpListenerContext ctx, int status, string tipo, string texto) => Write(ctx, status, tipo + "; charset=utf-8", Encoding.UTF8.GetBytes(texto));
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
-        }
     }
 }

@@ -14,15 +14,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Stubs
 {
-    public partial class InvoicingServer : IDisposable
+    public partial class InvoicingServer : LoopbackServer
     {
         /// <summary>Envelope of a reply, as the calling code deserializes it.</summary>
         enum Env { ServerRequest, SIGE, Bare, Ficheiro }
@@ -55,27 +53,15 @@ namespace Stubs
             public Falha(string msg) : base(msg) { }
         }
 
-        readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, string> acessos = new Dictionary<string, string>();
         readonly Dictionary<string, JToken> tabelas = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
         readonly List<Rota> rotas = new List<Rota>();
         readonly object trinco = new object();
         long ultimoId;
 
-        /// <summary>Base address, e.g. http://127.0.0.1:50123/ (the access record's WsUrl).</summary>
-        public string Url { get; }
-
         public InvoicingServer()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int porta = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            Url = "http://127.0.0.1:" + porta + "/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
             DefineRotas();
-            Task.Run(Ciclo);
         }
 
         /// <summary>An account that may call the services (basic auth user = NIF, password = secret).</summary>
@@ -90,23 +76,7 @@ namespace Stubs
             lock (trinco) tabelas[tabela] = linhas == null ? JValue.CreateNull() : JToken.FromObject(linhas);
         }
 
-        public void Dispose()
-        {
-            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
-        }
-
-        async Task Ciclo()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                _ = Task.Run(() => Atende(ctx));
-            }
-        }
-
-        void Atende(HttpListenerContext ctx)
+        protected override void Handle(HttpListenerContext ctx)
         {
             var resp = ctx.Response;
             try
@@ -132,13 +102,13 @@ namespace Stubs
                 }
                 if (rota == null)
                 {
-                    Escreve(resp, HttpStatusCode.NotFound, "text/plain", Encoding.UTF8.GetBytes("Rota desconhecida: " + caminho));
+                    Write(ctx, (int)HttpStatusCode.NotFound, "text/plain", Encoding.UTF8.GetBytes("Rota desconhecida: " + caminho));
                     return;
                 }
                 if (!rota.Publica && !Autorizado(ctx.Request.Headers["Authorization"]))
                 {
                     resp.AddHeader("WWW-Authenticate", "Basic");
-                    Escreve(resp, HttpStatusCode.Unauthorized, "text/plain", Encoding.UTF8.GetBytes("Credenciais inválidas"));
+                    Write(ctx, (int)HttpStatusCode.Unauthorized, "text/plain", Encoding.UTF8.GetBytes("Credenciais inválidas"));
                     return;
                 }
                 string corpo = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
@@ -154,7 +124,7 @@ namespace Stubs
                 }
                 if (rota.Env == Env.Ficheiro)
                 {
-                    Escreve(resp, HttpStatusCode.OK, "application/octet-stream", (byte[])dados ?? new byte[0]);
+                    Write(ctx, (int)HttpStatusCode.OK, "application/octet-stream", (byte[])dados ?? new byte[0]);
                     return;
                 }
                 JToken valor = dados == null ? JValue.CreateNull() : dados as JToken ?? JToken.FromObject(dados);
@@ -163,21 +133,12 @@ namespace Stubs
                     env = new JObject { ["Dados"] = valor, ["Success"] = ok, ["Message"] = msg, ["Details"] = ok ? "" : msg };
                 else if (rota.Env == Env.SIGE)
                     env = new JObject { ["Ok"] = ok, ["Message"] = msg, ["Value"] = valor };
-                Escreve(resp, HttpStatusCode.OK, "application/json", Encoding.UTF8.GetBytes(env.ToString(Formatting.None)));
+                Write(ctx, (int)HttpStatusCode.OK, "application/json", Encoding.UTF8.GetBytes(env.ToString(Formatting.None)));
             }
             catch (Exception e)
             {
-                try { Escreve(resp, HttpStatusCode.InternalServerError, "text/plain", Encoding.UTF8.GetBytes(e.Message)); } catch { }
+                try { Write(ctx, (int)HttpStatusCode.InternalServerError, "text/plain", Encoding.UTF8.GetBytes(e.Message)); } catch { }
             }
-        }
-
-        static void Escreve(HttpListenerResponse resp, HttpStatusCode estado, string tipo, byte[] bytes)
-        {
-            resp.StatusCode = (int)estado;
-            resp.ContentType = tipo;
-            resp.ContentLength64 = bytes.Length;
-            resp.OutputStream.Write(bytes, 0, bytes.Length);
-            resp.Close();
         }
 
         bool Autorizado(string cabecalho)

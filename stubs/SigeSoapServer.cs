@@ -7,16 +7,14 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
 
 namespace Stubs
 {
-    public class SigeSoapServer : IDisposable
+    public class SigeSoapServer : LoopbackServer
     {
         public class Refeitorio
         {
@@ -38,46 +36,24 @@ namespace Stubs
         static readonly XNamespace Soap12 = "http://www.w3.org/2003/05/soap-envelope";
         static readonly XNamespace Tempuri = "http://tempuri.org/";
 
-        readonly HttpListener _listener = new HttpListener();
         readonly string _user, _password, _salt;
         readonly List<Refeitorio> _refeitorios;
         readonly List<TotalRefeicao> _totais;
 
-        public string Url { get; }
-
         /// <summary>user, password and salt are those the client signs its token with.</summary>
         public SigeSoapServer(string user, string password, string salt, IEnumerable<Refeitorio> refeitorios, IEnumerable<TotalRefeicao> totais)
+            : base("SIGE/WSRefeicoes.asmx/")
         {
             _user = user;
             _password = password;
             _salt = salt;
             _refeitorios = refeitorios.ToList();
             _totais = totais.ToList();
-
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Url = "http://127.0.0.1:" + port + "/SIGE/WSRefeicoes.asmx/";
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            Task.Run(Loop);
         }
 
-        async Task Loop()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync(); }
-                catch { return; }
-                try { Answer(ctx); }
-                catch (Exception ex) { Write(ctx, 500, Fault("soap12:Receiver", ex.Message)); }
-            }
-        }
+        protected override void Fail(HttpListenerContext ctx, Exception ex) => Write(ctx, 500, Fault("soap12:Receiver", ex.Message));
 
-        void Answer(HttpListenerContext ctx)
+        protected override void Handle(HttpListenerContext ctx)
         {
             if (ctx.Request.HttpMethod != "POST")
             {
@@ -170,17 +146,8 @@ namespace Stubs
                     doc.Save(w);
                 corpo = ms.ToArray();
             }
-            ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = "application/soap+xml; charset=utf-8";
-            ctx.Response.ContentLength64 = corpo.Length;
-            ctx.Response.OutputStream.Write(corpo, 0, corpo.Length);
-            ctx.Response.Close();
+            Write(ctx, status, "application/soap+xml; charset=utf-8", corpo);
         }
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
-        }
     }
 }
