@@ -31,8 +31,7 @@ namespace Faturacao.Tests
                 Srv.SetReference("bancos", new[] { new { Conta = "PT50000000000000000000000", Descr = "Banco Um" } });
                 Srv.SetReference("cae", new[] { new { Codigo = "85201", Nome = "Ensino básico" } });
                 Srv.SetReference("empresa", new { Nome = "Escola do Monte" });
-                Properties.Settings.Default["UrlAcessoPrimavera"] = Srv.Url;
-                Properties.Settings.Default["UrlAcessoSIGE"] = Srv.Url;
+                TestHost.Invoicing.SetAcesso(Nif, Secret);
             }
 
             public void Dispose() => Srv.Dispose();
