@@ -1,5 +1,3 @@
-// Held out of the test project (tests csproj, NotYetBuilt) until Utils, AgendaService and the API classes compile:
-// they need AcessoServico, whose API.V1.AcessoAoServico needs Services.FaturacaoService.
 using System;
 using System.Collections.Generic;
 using Faturacao.API.V1;
@@ -10,9 +8,9 @@ using Xunit;
 
 namespace Faturacao.Tests
 {
-    public class OwnServiceTests
+    public class ServiceRulesTests
     {
-        public OwnServiceTests() { _ = TestHost.Cnn; }
+        public ServiceRulesTests() { _ = TestHost.Cnn; }
 
         [Fact]
         public void Utils_IsValidateIBAN_ChecksMod97()

@@ -7,9 +7,9 @@ using Xunit;
 
 namespace Faturacao.Tests
 {
-    public class OwnTests
+    public class LogsAndReferencesTests
     {
-        public OwnTests()
+        public LogsAndReferencesTests()
         {
             _ = TestHost.Cnn;
         }
