@@ -46,7 +46,7 @@ namespace Faturacao.Tests
         }
 
         /// <summary>A student with two responsibles (60% and 40%) and an agenda with two products applied to them.</summary>
-        static Agenda AgendaComResponsaveis(int aluno, out Dictionary<int, Artigos> produtos, out Dictionary<int, Responsavel> resps)
+        internal static Agenda AgendaComResponsaveis(int aluno, out Dictionary<int, Artigos> produtos, out Dictionary<int, Responsavel> resps)
         {
             var artigos = new ArtigosServicos(TestHost.Cnn);
             int prop = artigos.Save(new Artigos { Referencia = "P" + aluno, Descricao = "Propina", Preco = 100 });
@@ -67,7 +67,7 @@ namespace Faturacao.Tests
 
         /// <summary>As the host bills an agenda: documents grouped by responsible, issued, then recovered onto the agenda lines;
         /// returns the issued documents.</summary>
-        static List<Documento> Fatura(Agenda ag, AcessoServico ac, Dictionary<int, Artigos> produtos, Dictionary<int, Responsavel> resps)
+        internal static List<Documento> Fatura(Agenda ag, AcessoServico ac, Dictionary<int, Artigos> produtos, Dictionary<int, Responsavel> resps)
         {
             var srv = new AgendaService();
             var fs = new FaturacaoService();
@@ -186,6 +186,25 @@ namespace Faturacao.Tests
             Assert.Equal(0, Assert.Single(srv.CriaLinhas(ag, linha, new List<Responsavel> { R(3, 0) }, null)).IdResponsavel);
             linha.LinhaGuid = "pedido";
             Assert.Null(srv.CriaLinhas(ag, linha, new List<Responsavel>(), null));
+        }
+
+        [Fact]
+        public void AplicarPlano_AgendaNova_UmaLinhaPorResponsavelComAQuota()
+        {
+            var artigos = new ArtigosServicos(TestHost.Cnn);
+            var api = new ResponsaveisFinanceiros(TestHost.Cnn);
+            foreach (var (nif, perc) in new[] { ("218501001", 60), ("218501002", 40) })
+                api.Save(new Responsavel { IdAluno = 8501, Nif = nif, ContribuicaoPerc = perc }, "t");
+            var plano = new List<LinhasPlano>();
+            foreach (var (valor, mes) in new[] { (185.50, 10), (185.50, 11), (42.30, 12) })
+                plano.Add(new LinhasPlano { IdProduto = artigos.Save(new Artigos { Referencia = "PL" + mes, Descricao = "Propina" }), Valor = valor,
+                                            DataFaturacaoEsperada = new DateTime(2025, mes, 1), AplicavelAte = new DateTime(2025, mes, 1) });
+            int idPlano = new PlanosDePagamento(TestHost.Cnn).Save(new PlanoPagamento(0, "Plano 8501", 2025, plano));
+
+            var ag = new AgendaService().AplicarPlano(idPlano, 8501, 2025, new DateTime(2025, 9, 1), "218501009", false, false, TestHost.Cnn, "t");
+            var linhas = new AgendaService().GetLinhasAgendas(ag.ID);
+            Assert.Equal(new[] { 111.3, 111.3, 25.38, 74.2, 74.2, 16.92 }, linhas.OrderBy(l => l.IdResponsavel).ThenBy(l => l.DataFaturacaoEsperada).Select(l => l.Valor));
+            Assert.Equal(413.30, Math.Round(linhas.Sum(l => l.Valor), 2));
         }
 
         [Fact]

@@ -669,11 +669,10 @@ namespace Faturacao.DBASE.Services.Agendas
                 // Remove as linhas cuja data de aplicação é anterior à data inicial.
                 Plano.LinhasPlano.RemoveAll(x => x.AplicavelAte < new DateTime(DataInicial.Year, DataInicial.Month, DataInicial.Day));
                 List<LinhaAgenda> LinhasAgenda = CopiaLinhasPlano(Agenda, Plano.LinhasPlano);
-                // CriarLinhasResponsaveis assigns the first responsible and its share directly
-                // onto the lines in LinhasAgenda. The list saved below therefore carries those
-                // values.
+                // CriarLinhasResponsaveis gives one line per responsible with its share; plan lines
+                // that no responsible takes keep responsible 0 and are saved as they are.
                 List<LinhaAgenda> LinhasComResp = CriarLinhasResponsaveis(LinhasAgenda, LstRespAluno);
-                LinhasAgenda = LinhasAgenda.OrderBy(x => x.IdPlano).ThenBy(x => x.IdProduto).ThenBy(z => z.IdResponsavel).ToList();
+                LinhasAgenda = LinhasComResp.Concat(LinhasAgenda.Where(x => x.IdResponsavel == 0)).OrderBy(x => x.IdPlano).ThenBy(x => x.IdProduto).ThenBy(z => z.IdResponsavel).ToList();
                 int newId = SaveAgenda(Agenda, LinhasAgenda, Utilizador);
                 Agenda.ID = newId;
                 return Agenda;
