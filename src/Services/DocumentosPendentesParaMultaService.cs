@@ -191,6 +191,7 @@ namespace Faturacao.Services
                 documento.CDU_ANO = docApagar.AnoCurricular;
                 documento.CDU_TURMA = docApagar.Turma;
                 documento.TipoDocumento = tipoDoc;
+                documento.DataDoc = DateTime.Today;
                 documento.TotalDocumento = linha.Valor;
                 // A new GUID is set per document and copied onto the response for the caller.
                 documento.DocGuid = Guid.NewGuid().ToString();

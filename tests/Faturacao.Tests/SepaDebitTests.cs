@@ -88,6 +88,16 @@ namespace Faturacao.Tests
 
             var semData = fs.GerarSepaXMLCobrancaPrevisao(ref rem, cnn, "500000000").Replace("<ReqdColltnDt>2024-03-11</ReqdColltnDt>", "");
             Assert.Contains("ReqdColltnDt", Valida(v => v.ValidarSEPA_XML(semData)));
+
+            // along the host's path: invoices billed from an agenda, offered for collection with their due date
+            var ac = TestHost.GravaAcessoFaturacao();
+            var ag = BillingTests.AgendaComResponsaveis(8601, out var produtos, out var resps);
+            BillingTests.Fatura(ag, ac, produtos, resps);
+            foreach (var r in resps.Values)
+                new MandatosCliente(cnn).Save(new Mandatos { NIF = r.Nif, NumAutorizacao = "M" + r.Nif, IBAN = IBAN, BIC = BIC, AutorizacaoAtiva = true, DataAssinatura = new DateTime(2023, 9, 1) });
+            var docs = db.GetDocumentosParaCobrancas(ac).FindAll(d => d.RefIdAgenda == ag.ID);
+            Assert.Equal(2, docs.Count);
+            Assert.Equal(new DateTime(2024, 10, 1), fs.CriaRemessaComBaseDocumentos(docs, 2024, cnn, ac).DataCobranca);
         }
 
         [Fact]

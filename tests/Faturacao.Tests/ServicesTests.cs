@@ -123,6 +123,7 @@ namespace Faturacao.Tests
 
             var res = srv.CriarMultas("A", docs, "ana", "FA");
             Assert.All(res, r => Assert.True(r.Sucesso, r.Mensagem));
+            Assert.All(res, r => Assert.Equal(hoje, new WsFaturacaoDocumentosV2(ac).GetDadosDocumento(r.TipoDoc, r.Serie, r.Numero, out _).DataDoc));
             var multas = new DBASE.Services.Documentos.DocumentosVendaService().GetDocumentosMulta();
             Assert.Equal(docs.Select(d => d.IdDoc), res.Select(r => multas.Single(m => m.IDdocMultaGerada == r.IdDoc).IDdocOrigMulta));
             // fines are known by the fines table or, for the others, by a line of the fines product

@@ -425,6 +425,7 @@ namespace Faturacao.API.V2
                         // DataDocumento.Value throws InvalidOperationException if the sales
                         // document has no date.
                         d.DataDoc = dv.DataDocumento.Value;
+                        d.DataVencimento = dv.DataVencimento.GetValueOrDefault();
 
                         d.TotalDocumento = TotalDocumento;
 
