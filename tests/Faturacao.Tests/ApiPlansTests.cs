@@ -134,6 +134,11 @@ namespace Faturacao.Tests
             Assert.True(api.TotalContribuicaoResponsaveisValido(3501, ref diferenca));
             Assert.Equal(("Pai Novo", 30d, "rui"), (api.Get(pai).NomeResponsavel, api.Get(pai).ContribuicaoPerc, api.Get(pai).ModifiedBy));
             Assert.Equal(3, api.GetResponsaveisAluno(3501).Count);
+
+            var irmao = api.Get(api.Save(new Responsavel { IdAluno = 3502, Nif = "235000004", ContribuicaoPerc = 100 }, "ana"));
+            api.CriarResponsaveisAluno(new List<Responsavel> { irmao }, 3501, "rui");
+            Assert.Equal("235000004", Assert.Single(api.GetResponsaveisAluno(3502)).Nif);
+            Assert.Equal(4, api.GetResponsaveisAluno(3501).Count);
         }
 
         [Fact]

@@ -191,8 +191,8 @@ namespace Faturacao.API.V1
         /// <summary>
         /// Clona lista de Responsaveis Para um aluno.
         /// Neste metodo Não é limpa a lista antes de adicionar
-        /// NÃO É LIMPADO O Id DO Responsavel, para ser sempre atualizado o registado no
-        /// caso de o responsavel já existir no aluno
+        /// O Id DO Responsavel só é limpo quando este não existe no aluno; caso já exista
+        /// no aluno, é sempre atualizado o registado
         /// </summary>
         /// <param name="LstResp">Lista de Responsaveis a adicionar</param>
         /// <param name="IdAluno"></param>
@@ -213,6 +213,8 @@ namespace Faturacao.API.V1
                 }
                 else
                 {
+                    r.IdAluno = IdAluno;
+                    r.Id = 0;
                     Save(r, UtilizadorLog);
                 }
             }
