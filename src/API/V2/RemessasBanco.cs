@@ -393,9 +393,9 @@ namespace Faturacao.API.V2
                 if (LinAg == null) continue;
                
                 List<LinhaAgenda> LinhasAgenda = LinAg.FindAll(x => !string.IsNullOrWhiteSpace(x.IDdoc));
-                // Keeps one agenda line per document description. Lines pointing to different
-                // documents with the same description are collapsed to the first.
-                LinhasAgenda = LinhasAgenda.GroupBy(x => x.DescricaoDocumento).Select(y => y.First()).ToList();
+                // Keeps one agenda line per document. Lines pointing to the same document are
+                // collapsed to the first.
+                LinhasAgenda = LinhasAgenda.GroupBy(x => x.IDdoc).Select(y => y.First()).ToList();
                 
                 foreach (LinhaAgenda lin in LinhasAgenda)
                 {
