@@ -249,7 +249,7 @@ namespace Faturacao.DBASE.Models.Agenda
         {
             // The copy gets ID 0, so it is saved as a new row. It also gets PlanoRemovido false,
             // an empty IdDocProForma and a new IdLinha GUID. All other fields, including NC, ND
-            // and their document IDs, are copied as they are.
+            // and their document IDs, are copied as they are, unless LimparDadosDocumentos clears them.
             LinhaAgenda t=new LinhaAgenda(
                 0,
                 this.AgendaID, this.IdPlano,this.IdProduto,this.NomeProd,
@@ -267,16 +267,16 @@ namespace Faturacao.DBASE.Models.Agenda
             if (LimparDadosDocumentos)
             {
 
-                IDdoc = "";
-                IdDocNC = "";
-                IdDocND = "";
-                IdDocProForma = "";
-                DescricaoDocumento = "";
-                DescrNC = "";
-                DescrND = "";
-                NC = false;
-                ND = false;
-                LinhaGuid = "";
+                t.IDdoc = "";
+                t.IdDocNC = "";
+                t.IdDocND = "";
+                t.IdDocProForma = "";
+                t.DescricaoDocumento = "";
+                t.DescrNC = "";
+                t.DescrND = "";
+                t.NC = false;
+                t.ND = false;
+                t.LinhaGuid = "";
             }
             return t;
         }
