@@ -28,6 +28,10 @@ namespace Faturacao.ExternalServices.Domain
 		[XmlElement(Order = 11)]
 		public string NomeResponsavel { get; set; }
 
+		public AlunoLinhasAgenda()
+		{
+		}
+
 
 		/// <summary>
 		/// Linhas is stored as passed, so the caller's list is shared, not copied.
