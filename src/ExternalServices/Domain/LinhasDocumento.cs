@@ -74,7 +74,13 @@ namespace Faturacao.ExternalServices.Domain
 				Quantidade = this.Quantidade,
 				IvaIncluido = this.IvaIncluido,
 				CodigoIva = this.CodigoIva,
-				PrSD = this.PrSD
+				PrSD = this.PrSD,
+				IDDoc = this.IDDoc,
+				RefLinhaAgenda = this.RefLinhaAgenda,
+				LinhaComentario = this.LinhaComentario,
+				TaxaIva = this.TaxaIva,
+				PrecoUnitario = this.PrecoUnitario,
+				QuantVariavel = this.QuantVariavel
 			};
 			return linhaClone;
 		}
