@@ -296,7 +296,7 @@ namespace Faturacao.ExternalServices.Multibanco
                 // Payments whose document is fully paid or cancelled are skipped, so they do not
                 // produce a second receipt.
                 DocumentosHistorico doc = lstDocsFaturaComPendente.FirstOrDefault(x => x.Iddoc == idDoc);
-                if (doc == null) continue;
+                if (doc == null || doc.ValorPendente == 0) continue;
                 string prc = doc.NomeEnt;
                 string docM = doc.TipoDoc + " " + doc.NumDoc + "/" + doc.Serie;
                 double val = doc.ValorTotal;
