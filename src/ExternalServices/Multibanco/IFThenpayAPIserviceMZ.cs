@@ -72,9 +72,9 @@ namespace Faturacao.ExternalServices.Multibanco
                 }
 
                 // Removes decimal separators so the amount becomes digits only, e.g. 1250.50
-                // becomes "125050". decimal.ToString uses the current culture and keeps trailing
-                // zeros, so the digit count depends on how the value was scaled.
-                string valor = valorPagarCalc.ToString().Replace(",","").Replace(".","");
+                // becomes "125050". The amount is always formatted with two decimal places, so the
+                // digit count does not depend on how the value was scaled.
+                string valor = valorPagarCalc.ToString("F2").Replace(",","").Replace(".","");
                 // The process code is left-padded to four digits and put after a fixed prefix,
                 // e.g. "7" becomes "20220007". A null processo throws and ends up in the catch.
                 string referencia = ERVMZHelper.ReferenciaMB(EntidadeReferencia, "2022" + processo.PadLeft(4, '0'), mes.ToString(), valor);
