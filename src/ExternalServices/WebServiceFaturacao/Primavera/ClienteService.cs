@@ -68,8 +68,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             Msg = Resultado.Data.Message;
 
             // "VD" is the walk-in customer. It is added at position 0 when the service did not
-            // return it, so the list always starts with it in that case. This line runs before
-            // Dados is checked for null.
+            // return it, so the list always starts with it in that case. It is not added when
+            // Dados is null.
+            if (Resultado.Data.Dados == null)
+                return new List<DadosCliente>();
+
             if (!Resultado.Data.Dados.Exists(x => x.CodEntidade == "VD"))
             {
                 DadosCliente Indiferenciado = new DadosCliente();
