@@ -188,6 +188,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     // This branch returns directly and never reaches the GET request, the
                     // NumProcesso header or the status handling below.
                     var response = Post(valores, tempUrlImprimir);
+                    if (response == null || response.Dados == null)
+                    {
+                        Msg = response == null ? "Erro ao Processar Pedido" : response.Message;
+                        return null;
+                    }
                     return response.Dados.ToArray();
                 }
                 else
@@ -490,6 +495,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
                     // The result is returned directly from this branch.
                     var responseMz = Post(valores, tempUrlImprimir);
+                    if (responseMz == null || responseMz.Dados == null)
+                    {
+                        Msg = responseMz == null ? "Erro ao Processar Pedido" : responseMz.Message;
+                        return null;
+                    }
                     return responseMz.Dados.ToArray();
                 }
                 else
@@ -849,7 +859,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             if (response2.Data.Dados != null)
             {
                 //alterar o valor do tipo do documento temporario
-                if (tipoFxu.TipoIdent == TipoDoc.FaturaRecibo)
+                if (tipoFxu != null && tipoFxu.TipoIdent == TipoDoc.FaturaRecibo)
                     response2.Data.Dados.DocLiquidacao.TipoDocumento = tipoAUL;
 
 
@@ -1375,6 +1385,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             Msg = response2.Data.Message;
+            if (response2.Data.Dados == null)
+                return null;
             response2.Data.Dados.TipoDocumento = CodTipoDoc;
 
             return response2.Data.Dados;
@@ -1426,6 +1438,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             Msg = response2.Data.Message;
+
+            if (response2.Data.Dados == null)
+                return new List<ExtratoDocumentosContaCorrente>();
 
             var dicIdDocumento_ReferenciaMB = new Dictionary<string, string>();
 
