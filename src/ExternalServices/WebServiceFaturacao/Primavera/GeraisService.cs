@@ -183,7 +183,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var client = new RestClient(_dadosAcesso.WsUrl);
             var request = new RestRequest("api/Primavera/Documentosv4/download/PrimaveraDLLs", Method.GET);
             client.Authenticator = new HttpBasicAuthenticator(_dadosAcesso.Nif, _dadosAcesso.Secret);
-            var bytesValue = client.DownloadData(request);
+            var response = client.Execute(request);
+            if (response.StatusCode != HttpStatusCode.OK) return new APIResponse<byte[]>(null, false, "Erro ao gerar ficheiro", "", response.StatusCode);
+            var bytesValue = response.RawBytes;
 
             // A null download is reported as BadRequest whatever the server actually returned.
             if (bytesValue == null) return new APIResponse<byte[]>(null, false, "Erro ao gerar ficheiro", "", HttpStatusCode.BadRequest);
