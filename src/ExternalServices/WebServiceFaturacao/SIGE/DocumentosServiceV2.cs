@@ -30,11 +30,19 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         AcessoServico _dadosAcesso;
 
         /// <summary>
-        /// This cache of pending amounts per document id is static, so every instance shares it
-        /// whatever its access data. CriaRecibo and EstornarRecibo discard it because creating or
-        /// reversing a receipt changes what is still owed.
+        /// This cache of pending amounts per document id is static, so every instance shares it;
+        /// its keys include the access data, and every access is made under LockValorPendente.
+        /// CriaRecibo and EstornarRecibo discard it because creating or reversing a receipt
+        /// changes what is still owed.
         /// </summary>
         private static Dictionary<string, ValorPendente> DicIdDocValorPendente;
+
+        private static readonly object LockValorPendente = new object();
+
+        private string ChaveCache(string idDoc)
+        {
+            return _dadosAcesso.WsUrl + "|" + _dadosAcesso.Nif + "|" + idDoc;
+        }
 
         public byte[] ImprimirDocumentos(Documento Doc, bool A5, bool ComLogotipo, string IBAN, string cnnIdent, int IdVia, double taxaEuroMetical, ref string Msg)
         {
@@ -688,10 +696,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             // The pending-amounts cache is dropped before the receipt is posted, because the
             // receipt changes what the listed documents still owe. The next call to ValorPendente
             // then refetches those amounts.
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
 
@@ -969,10 +980,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
         public APIResponse<Documento> EstornarRecibo(DocumentoLiquidacao Doc)
         {
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
             APIResponse<Documento> retornoAPI = new APIResponse<Documento>();
@@ -1092,7 +1106,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             WsService serv2 = new WsService(_dadosAcesso, Form);
 
             var p = serv2.GET_GeralV2<SIGEResponse<long?>>();
-            return p.Dados.Value;
+            return p.Dados == null ? null : p.Dados.Value;
         }
 
         public List<SeriesDocs> GetSeriesTipoDOC(out string Msg)
@@ -1419,17 +1433,20 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             if (!ForceReload)
             {
-                var hIds = new HashSet<string>(Ids, StringComparer.OrdinalIgnoreCase);
-                if (DicIdDocValorPendente == null)
-                    DicIdDocValorPendente = new Dictionary<string, ValorPendente>(StringComparer.OrdinalIgnoreCase);
+                var hIds = new HashSet<string>(Ids.Select(ChaveCache), StringComparer.OrdinalIgnoreCase);
+                lock (LockValorPendente)
+                {
+                    if (DicIdDocValorPendente == null)
+                        DicIdDocValorPendente = new Dictionary<string, ValorPendente>(StringComparer.OrdinalIgnoreCase);
 
-                // These are the ids that the cache cannot answer. If this list is empty, the
-                // method returns without contacting the service.
-                lstSemPend = Ids.FindAll(IdDoc => !DicIdDocValorPendente.ContainsKey(IdDoc));
-                // These are the cached entries for the requested ids. They are appended after the
-                // fresh results further down, so the caller receives cached and fetched values in
-                // one list.
-                retorno = DicIdDocValorPendente.Where(x => hIds.Contains(x.Key)).Select(y => y.Value).ToList();
+                    // These are the ids that the cache cannot answer. If this list is empty, the
+                    // method returns without contacting the service.
+                    lstSemPend = Ids.FindAll(IdDoc => !DicIdDocValorPendente.ContainsKey(ChaveCache(IdDoc)));
+                    // These are the cached entries for the requested ids. They are appended after the
+                    // fresh results further down, so the caller receives cached and fetched values in
+                    // one list.
+                    retorno = DicIdDocValorPendente.Where(x => hIds.Contains(x.Key)).Select(y => y.Value).ToList();
+                }
 
                 if (lstSemPend.Count == 0)
                     return retorno;
@@ -1437,9 +1454,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             List<ValorPendente> retAUX = new List<ValorPendente>();
             List<long> lst = new List<long>();
-            // Every requested id is sent here, not only the misses. An id that does not parse to a
-            // positive long is dropped, so "abc" and "0" never reach the service.
-            foreach (var id in Ids)
+            // Only the misses are sent here, or every requested id on a forced reload. An id that
+            // does not parse to a positive long is dropped, so "abc" and "0" never reach the service.
+            foreach (var id in lstSemPend)
             {
                 var idPend = Utils.TryLong(id);
                 if (idPend > 0)
@@ -1464,25 +1481,28 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 vp.TotalDocumento = item.Total.Value;
                 retAUX.Add(vp);
             }
-            // Fresh values come first and cached ones after them. When an id appears in both, the
-            // later cached entry is the one written back to the cache below.
-            retAUX.AddRange(retorno);
+            // Fresh values are written to the cache below, and the cached ones are appended after
+            // them.
 
             // The cache is created only on a non-forced call. A forced reload therefore updates
             // the cache only when an earlier call has already created it.
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                foreach (var item in retAUX)
+                if (DicIdDocValorPendente != null)
                 {
-                    var vp = item;
-                    // This is an upsert, so a repeated id replaces the stored value instead of
-                    // throwing on a duplicate key.
-                    if (!DicIdDocValorPendente.ContainsKey(vp.IdDoc))
-                        DicIdDocValorPendente.Add(vp.IdDoc, vp);
-                    else
-                        DicIdDocValorPendente[vp.IdDoc] = vp;
+                    foreach (var item in retAUX)
+                    {
+                        var vp = item;
+                        // This is an upsert, so a repeated id replaces the stored value instead of
+                        // throwing on a duplicate key.
+                        if (!DicIdDocValorPendente.ContainsKey(ChaveCache(vp.IdDoc)))
+                            DicIdDocValorPendente.Add(ChaveCache(vp.IdDoc), vp);
+                        else
+                            DicIdDocValorPendente[ChaveCache(vp.IdDoc)] = vp;
+                    }
                 }
             }
+            retAUX.AddRange(retorno);
 
             return retAUX;
         }
