@@ -61,6 +61,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             var FamiliaSIGE = familia.ToSIGE();
             FamiliaSIGE.refSectorIRS = IDSectorIRSOutros;
             var Resp = API.POST_DadosV2<SIGEResponse<long?>>( FamiliaSIGE );
+            Msg = Resp.Message;
 
             // Writes the id returned by the server back into the passed family; on any failure the
             // code becomes an empty string, overwriting the previous value.
