@@ -71,10 +71,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             {
                 ClientesService clientesService = new ClientesService(_dadosAcesso);
                 DadosCliente cliente = clientesService.GetClienteNif(NifCliente, out erro);
-                // When no client is found for the given tax number, the report is requested
-                // without a client filter, so it covers every client.
-                if (cliente != null)
-                    vars.Add("TerceiroID", cliente.IDclienteExterno);
+                // When no client is found for the given tax number, null is returned and no
+                // request is made.
+                if (cliente == null)
+                    return null;
+                vars.Add("TerceiroID", cliente.IDclienteExterno);
             }
             // File type 1 is requested by default and 2 when Excel is chosen.
             int tipoFicheiro = 1;
@@ -131,8 +132,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             {
                 ClientesService clientesService = new ClientesService(_dadosAcesso);
                 DadosCliente cliente = clientesService.GetClienteNif(NifCliente, out erro);
-                if (cliente != null)
-                    vars.Add("TerceiroID", cliente.IDclienteExterno);
+                if (cliente == null)
+                    return null;
+                vars.Add("TerceiroID", cliente.IDclienteExterno);
             }
             var res = new APIBaseDTO<String, Dictionary<string, Object>>("Financeiro_ListagemDocumentosDetalhe", vars);
             
@@ -182,8 +184,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             {
                 ClientesService clientesService = new ClientesService(_dadosAcesso);
                 DadosCliente cliente = clientesService.GetClienteNif(NifCliente, out erro);
-                if (cliente != null)
-                    vars.Add("TerceiroID", cliente.IDclienteExterno);
+                if (cliente == null)
+                    return null;
+                vars.Add("TerceiroID", cliente.IDclienteExterno);
             }
             int tipoFicheiro = 1;
             if (formatoExcel)
@@ -280,6 +283,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             //Lista que serve para calcularr o total pendente
             Dictionary<string, double> dicTotalPendenteDoc = new Dictionary<string, double>();
+            Dictionary<string, double> dicTotalLinhasDoc = new Dictionary<string, double>();
+            HashSet<string> docsSomados = new HashSet<string>();
 
             foreach (var doc in docs)
             {
@@ -299,6 +304,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
                     var documento = docsTabela[linhaL.IdDoc];
                     var linhasDocumento = linhasDocsConsulta[linhaL.IdDoc];
+                    bool somarLinhas = docsSomados.Add(documento.Iddoc);
 
                     foreach (LinhaPendentes ld in linhasDocumento)
                     {
@@ -328,6 +334,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                         // the same document that share both reference and description fall under
                         // one key, so their received amounts add together.
                         string key = documento.Iddoc + "#" + estatReceitas.Referencia + "#" + estatReceitas.Descricao;
+                        if (somarLinhas)
+                        {
+                            if (!dicTotalLinhasDoc.ContainsKey(key))
+                                dicTotalLinhasDoc.Add(key, ld.TotalLinha);
+                            else
+                                dicTotalLinhasDoc[key] += ld.TotalLinha;
+                        }
                         if (!dicTotalPendenteDoc.ContainsKey(key))
                             dicTotalPendenteDoc.Add(key, estatReceitas.ValorRecebido);
                         else
@@ -344,10 +357,10 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 string key = estatReceitas.Iddoc + "#" + estatReceitas.Referencia + "#" + estatReceitas.Descricao;
                 if (!dicTotalPendenteDoc.ContainsKey(key))
                     continue;
-                // Example: a document total of 200 with 25 and 40 received on the same key over
-                // two receipts gives a pending amount of 200 - 65 = 135. The total used is the
-                // whole document's total, not the line's own total.
-                estatReceitas.ValorPendente = Utils.Arredonda(estatReceitas.ValorOrig - dicTotalPendenteDoc[key], 2);
+                // Example: line totals of 100 on the same key with 25 and 40 received over two
+                // receipts give a pending amount of 100 - 65 = 35. The total used is the lines'
+                // own total, not the whole document's total.
+                estatReceitas.ValorPendente = Utils.Arredonda(dicTotalLinhasDoc[key] - dicTotalPendenteDoc[key], 2);
             }
             return res;
         }
