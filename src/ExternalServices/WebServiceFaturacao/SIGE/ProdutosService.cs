@@ -85,8 +85,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE {
         }
 
         public Artigos GetProduto(string Cod, out string Msg) {
-            // The code is appended to the URL unescaped; only the first match is returned.
-            WsService ws = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/GetProdutos?codigo=" + Cod);
+            // The code is escaped before being appended to the URL; only the first match is returned.
+            WsService ws = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/GetProdutos?codigo=" + Uri.EscapeDataString(Cod));
             APIResponse<SIGEResponse<List<Artigos.SIGE>>> response = ws.GET_GeralV2<SIGEResponse<List<Artigos.SIGE>>>();
 
             Msg = response.Message;
@@ -121,8 +121,12 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE {
             WsService wsGravar = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/SaveProduto");
             APIResponse<SIGEResponse<List<string>>> response = wsGravar.POST_DadosV2<SIGEResponse<List<string>>>(new System.Collections.Generic.List<Artigos.SIGE>() { produtoSIGE });
 
-            // Assumes Dados is present in the save response; service errors arrive as a list of
+            // A save response without Dados is reported as an error; service errors arrive as a list of
             // messages, joined one per line, with the general message used when the list is empty.
+            if (response.Dados == null) {
+                apiResponse.SetValores(null, false, response.Message, "", System.Net.HttpStatusCode.BadRequest);
+                return apiResponse;
+            }
             if (!response.Dados.Ok) {
 
                 string msg = string.Join(System.Environment.NewLine, response.Dados.Value);
