@@ -47,11 +47,11 @@ namespace Faturacao
             string smontantePrincipal = valorAPagar.ToString();
             string smontanteAlt = totalDocAuxUm.ToString();
 
-            // Separators are stripped to get whole cents, but only when the value has two
-            // decimals. "1000.5" would become 10005, while "1000" would stay 1000. The decimal
-            // separator also depends on the current culture.
-            string spmontantePrincipal = valorAPagar.ToString().Replace(",", "").Replace(".", "");
-            string spmontanteAlt = totalDocAuxUm.ToString().Replace(",", "").Replace(".", "");
+            // The value is formatted with exactly two decimals in the invariant culture and the
+            // separator is stripped to get whole cents. "1000.5" becomes 100050 and "1000"
+            // becomes 100000.
+            string spmontantePrincipal = valorAPagar.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture).Replace(",", "").Replace(".", "");
+            string spmontanteAlt = totalDocAuxUm.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture).Replace(",", "").Replace(".", "");
             
             // The process number is left-padded to four digits after a fixed "2022" prefix. For
             // example, "7" becomes "20220007". Only the base amount goes into the reference, never
