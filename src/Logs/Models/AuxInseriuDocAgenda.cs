@@ -3,7 +3,7 @@ namespace Faturacao.Logs.Models
     /// <summary>
     /// Extends the document entry with the agenda id and a message.
     /// </summary>
-    public class AuxInseriuDocAgenda : Documento
+    public class AuxInseriuDocAgenda : Documento, IDesc
     {
         public int IdAgenda { get; set; }
         public string Mensagem { get; set; }
