@@ -100,6 +100,10 @@ namespace Faturacao
                                                 CodPostal, Localidade, Telefone, DescParentesco, Inativo, NIFfaturacao, CodEntidade);
             resp.Country = this.Country;
             resp.Moeda = this.Moeda;
+            resp.EntRef = this.EntRef;
+            resp.IdsProdutos = this.IdsProdutos == null ? null : new List<int>(this.IdsProdutos);
+            resp.PagtmoDD = this.PagtmoDD;
+            resp.RecebeMailDocPartilhado = this.RecebeMailDocPartilhado;
             return resp;
         }
 
