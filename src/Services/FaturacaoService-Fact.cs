@@ -470,12 +470,13 @@ namespace Faturacao.Services
                     docEmitir.LinhasDoc.Add(linhaDoc);
 
                     docEmitir.TotalDocumento = docEmitir.LinhasDoc.Sum(x => x.Valor);
-                    // Unlike the first line, this branch does not check that the document type is
-                    // an invoice type, and it recomputes ValorPagar from every credit-note line in
-                    // the document, not only the new one.
+                    // Like the first line, this branch applies only to invoice types, and it
+                    // recomputes ValorPagar from every credit-note line in the document, not only
+                    // the new one.
                     List<LinhasDocumento> docNC = docEmitir.LinhasDoc.FindAll(x => x.RefLinhaAgenda.NC);
-                    if (docNC.Count > 0)
+                    if (docNC.Count > 0 && hs_TiposDocsFaturas.Contains(docEmitir.TipoDocumento))
                     {
+                        docEmitir.NotaPagamento = true;
                         // For example credit-note values of 10 and 15.50 against a total of 100
                         // leave 74.50 to pay.
                         decimal sumNC = docNC.Sum(x => (decimal)x.RefLinhaAgenda.ValorNC);
