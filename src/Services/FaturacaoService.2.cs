@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security;
 using Faturacao.API.V1;
 using Faturacao.DBASE.Models.Agenda;
@@ -106,7 +107,7 @@ namespace Faturacao.Services
                         LinhaObs = Obs;
                     }
                     else
-                        DadosClienteCorreto = DadosClienteAluno;
+                        DadosClienteCorreto = CopiaDadosClienteAluno(DadosClienteAluno);
                     DadosClienteCorreto.IdResponsavel = Resp.Id;
 
                     // For this one school NIF the payer observations are kept only when the
@@ -173,6 +174,22 @@ namespace Faturacao.Services
                 ListaDocs.Add(Doc);
             }
             return ListaDocs;
+        }
+
+        private static DadosCliente CopiaDadosClienteAluno(DadosCliente origem)
+        {
+            var copia = new DadosCliente();
+            foreach (var p in typeof(DadosCliente).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
+                    p.SetValue(copia, p.GetValue(origem));
+            }
+            foreach (var f in typeof(DadosCliente).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (!f.IsInitOnly)
+                    f.SetValue(copia, f.GetValue(origem));
+            }
+            return copia;
         }
 
         /// <summary>
