@@ -457,8 +457,8 @@ namespace Faturacao.Services
             {
                 foreach (var linhasLiquidacao in documentoRecibo.LinhaRecibo)
                 {
-                    // If several settlement lines share an IdRecibo, the last one read wins.
-                    dcConvrtIdReciboParaIdFatura[linhasLiquidacao.IdRecibo] = linhasLiquidacao.IdDoc;
+                    // If several settlement lines share an IdDoc, the last one read wins.
+                    dcConvrtIdReciboParaIdFatura[linhasLiquidacao.IdDoc] = linhasLiquidacao.IdRecibo;
                 }
             }
 
