@@ -67,9 +67,9 @@ namespace Faturacao.Services
             {
                 foreach (LinhasLiquidacao linDoc in docRecibo.LinhaRecibo)
                 {
-                    // Keyed by IdRecibo with IdDoc as the value; on repeats the last line read
+                    // Keyed by IdDoc with IdRecibo as the value; on repeats the last line read
                     // wins.
-                    dcRecibosDocumentos[linDoc.IdRecibo] = linDoc.IdDoc;
+                    dcRecibosDocumentos[linDoc.IdDoc] = linDoc.IdRecibo;
                 }
             }
             // Ids are collected first and removed once at the end, so the lists being iterated are
