@@ -374,7 +374,7 @@ namespace Faturacao.Services
                     }
                     else
                     {
-                        _cliente = DadosClienteAluno;
+                        _cliente = CopiaDadosClienteAluno(DadosClienteAluno);
                     }
                     _cliente.IdResponsavel = responsavel.Id;
                     // The Parentesco check runs after both branches above, so for this NIF it
