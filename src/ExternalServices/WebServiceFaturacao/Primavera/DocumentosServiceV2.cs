@@ -18,7 +18,18 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
     {
         private AcessoServico DadosAcesso;
 
+        /// <summary>
+        /// This cache of pending amounts is static, so every instance shares it; its keys include
+        /// the access data, and every access is made under LockValorPendente.
+        /// </summary>
         private static Dictionary<string, ValorPendente> DicIdDocValorPendente;
+
+        private static readonly object LockValorPendente = new object();
+
+        private string ChaveCache(string idDoc)
+        {
+            return DadosAcesso.WsUrl + "|" + DadosAcesso.Nif + "|" + idDoc;
+        }
 
         /// <summary>
         /// This is an exact string comparison against the one NIF that selects the alternative
@@ -1043,10 +1054,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             // Creating a receipt changes pending amounts. The shared pending-value cache is
             // therefore dropped, and the next ValorPendente call queries the server again.
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
@@ -1508,10 +1522,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             // Cancelling changes pending amounts, so the shared cache is dropped before the call.
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
@@ -1549,10 +1566,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         {
             // The cache is dropped for the same reason as when cancelling. The request object
             // built here is not used; WsService performs the POST.
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
             var req = "api/Primavera/Documentosv2/Recibos/estornar";
@@ -1574,10 +1594,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return false;
             }
 
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                DicIdDocValorPendente.Clear();
-                DicIdDocValorPendente = null;
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
             }
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
@@ -2078,15 +2101,17 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             // cached, the cached values return with no server call.
             if (!ForceReload)
             {
-                var hIds = new HashSet<string>(Ids, StringComparer.OrdinalIgnoreCase);
+                var hIds = new HashSet<string>(Ids.Select(ChaveCache), StringComparer.OrdinalIgnoreCase);
+                lock (LockValorPendente)
+                {
+                    if (DicIdDocValorPendente == null)
+                        DicIdDocValorPendente = new Dictionary<string, ValorPendente>(StringComparer.OrdinalIgnoreCase);
 
-                if (DicIdDocValorPendente == null)
-                    DicIdDocValorPendente = new Dictionary<string, ValorPendente>(StringComparer.OrdinalIgnoreCase);
-
-                //apenas vai buscar as ids que ainda não estão adicionadas ao dicionário
-                lstIds = Ids.FindAll(IdDoc => !DicIdDocValorPendente.ContainsKey(IdDoc));
-                //preencher o valor da lista de retorno
-                lstRet = DicIdDocValorPendente.Where(x => hIds.Contains(x.Key)).Select(y => y.Value).ToList();
+                    //apenas vai buscar as ids que ainda não estão adicionadas ao dicionário
+                    lstIds = Ids.FindAll(IdDoc => !DicIdDocValorPendente.ContainsKey(ChaveCache(IdDoc)));
+                    //preencher o valor da lista de retorno
+                    lstRet = DicIdDocValorPendente.Where(x => hIds.Contains(x.Key)).Select(y => y.Value).ToList();
+                }
 
                 if (lstIds.Count == 0)
                     return lstRet;
@@ -2132,20 +2157,23 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             lstValorPendente.AddRange(lstRet);
 
             //adiciona os registos novos ao dicionário
-            if (DicIdDocValorPendente != null)
+            lock (LockValorPendente)
             {
-                foreach (var item in lstValorPendente)
+                if (DicIdDocValorPendente != null)
                 {
-                    // Existing entries are overwritten, so forced reloads refresh the cache.
-                    if (!DicIdDocValorPendente.ContainsKey(item.IdDoc))
+                    foreach (var item in lstValorPendente)
                     {
-                        DicIdDocValorPendente.Add(item.IdDoc, item);
-                    }
-                    else
-                    {
-                        DicIdDocValorPendente[item.IdDoc] = item;
-                    }
+                        // Existing entries are overwritten, so forced reloads refresh the cache.
+                        if (!DicIdDocValorPendente.ContainsKey(ChaveCache(item.IdDoc)))
+                        {
+                            DicIdDocValorPendente.Add(ChaveCache(item.IdDoc), item);
+                        }
+                        else
+                        {
+                            DicIdDocValorPendente[ChaveCache(item.IdDoc)] = item;
+                        }
 
+                    }
                 }
             }
 
