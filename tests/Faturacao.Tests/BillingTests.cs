@@ -92,6 +92,12 @@ namespace Faturacao.Tests
             var individuais = new FaturacaoService().GeraListaDocumentosAgendaIndividual(ag.ID, 2024, new DadosCliente { Nif = ag.NIF }, "FA", Nov, Out, produtos, resps, linhas, false, TestHost.Cnn, false);
             Assert.Equal(4, individuais.Count);
             Assert.All(individuais, d => Assert.Equal(Out, d.DataDoc));
+            var aluno = new DadosCliente { Nif = ag.NIF };
+            resps.Values.First().FaturarEmNomeAluno = true;
+            new FaturacaoService().GeraListaDocumentosAgendaIndividual(ag.ID, 2024, aluno, "FA", Nov, Out, produtos, resps, linhas, false, TestHost.Cnn, false);
+            new FaturacaoService().GeraListaDocumentosAgendaAgrupado(ag.ID, 2024, aluno, "FA", Out, Out, produtos, resps, linhas, false, TestHost.Cnn, false);
+            Assert.Equal(0, aluno.IdResponsavel);
+            resps.Values.First().FaturarEmNomeAluno = false;
 
             var docs = Fatura(ag, ac, produtos, resps);
             Assert.Equal(new[] { 78.0, 52.0 }, docs.OrderBy(d => d.Cliente.Nif).Select(d => d.TotalDocumento));
