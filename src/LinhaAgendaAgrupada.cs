@@ -37,18 +37,18 @@ namespace Faturacao
         /* Calcula a cor do agrupamento */
         public System.Drawing.Color Cor(IEnumerable<ValorPendente> docs, HashSet<string> IdDocsAnulados)
         {
-            var tds = TodasAsLinhaComDocumento();
-            if (!tds.Any())
+            var linhasComDocumento = TodasAsLinhaComDocumento();
+            if (!linhasComDocumento.Any())
                 /*nenhuma está faturada*/
                 return System.Drawing.Color.White;
 
             /*Todos os docs estão anulados*/
-            var anulado = tds.All(x => IdDocsAnulados.Contains(x.IDdoc, StringComparer.OrdinalIgnoreCase));
+            var anulado = linhasComDocumento.All(x => IdDocsAnulados.Contains(x.IDdoc, StringComparer.OrdinalIgnoreCase));
             if (anulado)
                 return System.Drawing.Color.FromArgb(204, 204, 204);
 
             /*Recebe os dados dos docs*/
-            var LidsDoc = tds.Select(x => x.IDdoc.ToLower()).Distinct();
+            var LidsDoc = linhasComDocumento.Select(x => x.IDdoc.ToLower()).Distinct();
             var docsTodos = docs
                 .Where(x => LidsDoc.Contains(x.IdDoc.ToLower()))
                 .ToList();

@@ -49,8 +49,8 @@ namespace Faturacao.Services
                     continue;
                 var DadosClienteCorreto = new DadosCliente();
                 var ArtigoCorreto = DcProdutos[Lin.IdProduto];
-                string izenburuObs = "";
-                string izenburuLinha = "";
+                string nifResponsavel = "";
+                string nomeResponsavel = "";
                 int PessoaIdResponsavel = 0;
                 string Obs = "";
                 string LinhaObs = "";
@@ -71,21 +71,21 @@ namespace Faturacao.Services
                 else
                 {
                     var Resp = DcResponsaveis[Lin.IdResponsavel];
-                    izenburuObs = Resp.Nif;
-                    izenburuLinha = Resp.NomeResponsavel;
+                    nifResponsavel = Resp.Nif;
+                    nomeResponsavel = Resp.NomeResponsavel;
                     PessoaIdResponsavel = Resp.Id;
                     if (!Acesso.NaoIncluirObsRespNoDoc)
                     {
                         if (Angola)
                         {
-                            Obs = "Nome: " + izenburuLinha + ", Cliente: " + Resp.Nif;
+                            Obs = "Nome: " + nomeResponsavel + ", Cliente: " + Resp.Nif;
                             LinhaObs = Obs;
                         }
                         else
                         {
-                            Obs = "Responsável pelo Pagamento NIF: " + Resp.Nif + ", " + izenburuLinha;
+                            Obs = "Responsável pelo Pagamento NIF: " + Resp.Nif + ", " + nomeResponsavel;
                             if (SetorPublico)
-                                Obs = "Responsável pelo Pagamento Ent: " + Resp.Nif + ", " + izenburuLinha;
+                                Obs = "Responsável pelo Pagamento Ent: " + Resp.Nif + ", " + nomeResponsavel;
                             LinhaObs = Obs;
                         }
                     }
@@ -136,7 +136,7 @@ namespace Faturacao.Services
                 var Doc = new Documento();
                 Doc.AnoEconomico = Ano.ToString();
                 Doc.RefIdAgenda = IdAgenda;
-                Doc.NifResponsavel = izenburuObs;
+                Doc.NifResponsavel = nifResponsavel;
                 Doc.RefIdResponsavel = PessoaIdResponsavel;
                 Doc.Obs = Obs;
                 Doc.LinhaObs = LinhaObs;

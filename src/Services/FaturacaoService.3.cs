@@ -203,26 +203,26 @@ namespace Faturacao.Services
                         NifCliente = dt.Nif,
                     };
 
-                    var cledebito = (decimal)0;
-                    var clecredito = (decimal)0;
+                    decimal valorDebito = 0;
+                    decimal valorCredito = 0;
 
                     novaLnhaDetalhe.Pendente = dt.Pendente;
 
                     if (DocsDebito.Contains(dt.TipoDoc))
-                        cledebito = (decimal)dt.Total;
+                        valorDebito = (decimal)dt.Total;
                     // Credit totals may arrive negative. Abs makes the credit column always
                     // non-negative.
                     if (DocsCredito.Contains(dt.TipoDoc))
-                        clecredito = Math.Abs((decimal)dt.Total);
+                        valorCredito = Math.Abs((decimal)dt.Total);
 
-                    if (cledebito != 0)
-                        vlrLinhasSaldoParaCalculo = vlrLinhasSaldoParaCalculo + cledebito;
+                    if (valorDebito != 0)
+                        vlrLinhasSaldoParaCalculo = vlrLinhasSaldoParaCalculo + valorDebito;
 
-                    if (clecredito != 0)
-                        vlrLinhasSaldoParaCalculo = vlrLinhasSaldoParaCalculo - clecredito;
+                    if (valorCredito != 0)
+                        vlrLinhasSaldoParaCalculo = vlrLinhasSaldoParaCalculo - valorCredito;
 
-                    novaLnhaDetalhe.Debito = (double)cledebito;
-                    novaLnhaDetalhe.Credito = (double)clecredito;
+                    novaLnhaDetalhe.Debito = (double)valorDebito;
+                    novaLnhaDetalhe.Credito = (double)valorCredito;
                     novaLnhaDetalhe.Saldo = (double)vlrLinhasSaldoParaCalculo;
                     novaLnhaDetalhe.Obs = "";
 
@@ -451,24 +451,24 @@ namespace Faturacao.Services
             var msgOrig = "";
             var lstIdsRecibos = dcDocs.Keys.ToList();
             var listaLiquidacoesDocumento = wsDoc.GetLiquidacoesDocumento(ref msgOrig, lstIdsRecibos);
-            var dcConvrtIdReciboParaIdFatura = new Dictionary<string, string>();
+            var dcConvrtIdFaturaParaIdRecibo = new Dictionary<string, string>();
 
             foreach (var documentoRecibo in listaLiquidacoesDocumento)
             {
                 foreach (var linhasLiquidacao in documentoRecibo.LinhaRecibo)
                 {
                     // If several settlement lines share an IdDoc, the last one read wins.
-                    dcConvrtIdReciboParaIdFatura[linhasLiquidacao.IdDoc] = linhasLiquidacao.IdRecibo;
+                    dcConvrtIdFaturaParaIdRecibo[linhasLiquidacao.IdDoc] = linhasLiquidacao.IdRecibo;
                 }
             }
 
             foreach (var extratosDocsContaCorrente in listaApenasFaturas)
             {
                 // Documents without a matching settlement entry keep their current IdUtilizador.
-                if (!dcConvrtIdReciboParaIdFatura.ContainsKey(extratosDocsContaCorrente.IdDoc))
+                if (!dcConvrtIdFaturaParaIdRecibo.ContainsKey(extratosDocsContaCorrente.IdDoc))
                     continue;
 
-                var idRecibo = dcConvrtIdReciboParaIdFatura[extratosDocsContaCorrente.IdDoc];
+                var idRecibo = dcConvrtIdFaturaParaIdRecibo[extratosDocsContaCorrente.IdDoc];
                 // The linked receipt must also be in the given list. Otherwise there is nothing to
                 // copy from.
                 if (!dcDocs.ContainsKey(idRecibo))

@@ -69,9 +69,9 @@ namespace Faturacao.Services
             var linhas = svc.GetDcIdDocLinhasDocumento(acesso, lstIdDocHistorico);
 
             #region [Informacao combinada com niSituaçõe]
-            var emcsc = new List<LinhaPendentes>();
+            var linhasCombinadas = new List<LinhaPendentes>();
 
-            var dfds = new List<EstatisticaVendas>();
+            var estatisticasVendas = new List<EstatisticaVendas>();
             // Invertendo o sinal dos valores ao invés de usar o sinal negativo nos reportes.
             var infoTipos = acesso.TipoDocs.FindAll(x => tiposDoc.Contains(x.CodTipoDoc));
             var dTiposDoc = new Dictionary<string, string>();
@@ -145,7 +145,7 @@ namespace Faturacao.Services
                         }
                     }
 
-                    emcsc.Add(linha);
+                    linhasCombinadas.Add(linha);
                 }
             }
 
@@ -159,7 +159,7 @@ namespace Faturacao.Services
 
                 // Description is part of every grouping key. The same reference with two different
                 // descriptions therefore yields two rows per month.
-                dfds = emcsc.GroupBy(c => new
+                estatisticasVendas = linhasCombinadas.GroupBy(c => new
                 {
                     c.Referencia,
                     c.TipoDoc,
@@ -181,15 +181,15 @@ namespace Faturacao.Services
 
                 // The rows are ordered by reference and then description only, so the months of an
                 // article keep the order in which the groups were first met.
-                dfds = dfds.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
+                estatisticasVendas = estatisticasVendas.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
                 #endregion
             }
             else if (mapa == EstatisticaVendas.Mapa.TipoMapa.SerieArtigo)
             {
                 #region[Serie/Artigo]
 
-                dfds =
-                       emcsc.GroupBy(c => new
+                estatisticasVendas =
+                       linhasCombinadas.GroupBy(c => new
                        {
                            c.Referencia,
                            c.Serie,
@@ -209,15 +209,15 @@ namespace Faturacao.Services
                                Quantidade = gcs.Sum(x => x.Quantidade)
                            }).ToList();
 
-                dfds = dfds.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
+                estatisticasVendas = estatisticasVendas.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
                 #endregion
             }
             else if (mapa == EstatisticaVendas.Mapa.TipoMapa.EntidadeArtigo)
             {
                 #region[Entidade/Artigo]
 
-                dfds =
-                       emcsc.GroupBy(c => new
+                estatisticasVendas =
+                       linhasCombinadas.GroupBy(c => new
                        {
                            c.Referencia,
                            c.Entidade,
@@ -237,7 +237,7 @@ namespace Faturacao.Services
                                Quantidade = gcs.Sum(x => x.Quantidade)
                            }).ToList();
 
-                dfds = dfds.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
+                estatisticasVendas = estatisticasVendas.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
                 #endregion
             }
             else if (mapa == EstatisticaVendas.Mapa.TipoMapa.FamiliaArtigo)
@@ -246,7 +246,7 @@ namespace Faturacao.Services
 
                 // Grouping still includes Referencia, so rows are per article within a family, not
                 // per family alone.
-                dfds = emcsc.GroupBy(c => new
+                estatisticasVendas = linhasCombinadas.GroupBy(c => new
                 {
                     c.Referencia,
                     c.Tag2,
@@ -268,11 +268,11 @@ namespace Faturacao.Services
 
                 #endregion
 
-                dfds = dfds.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
+                estatisticasVendas = estatisticasVendas.OrderBy(x => x.Referencia).ThenBy(x => x.Descricao).ToList();
             }
             #endregion
 
-            return dfds;
+            return estatisticasVendas;
         }
 
 

@@ -219,7 +219,7 @@ namespace Faturacao.ExternalServices.Domain
                 DateTime ddLiq = ((UPD.HasValue) ? UPD.Value : DateTime.MinValue);
                 // The payment-mode reference number is written into ModoPag as text, e.g. 42
                 // becomes "42"; with no reference ModoPag is an empty string.
-                string modB = ((refModoPagamento.HasValue) ? refModoPagamento.Value.ToString() : "");
+                string modoPag = ((refModoPagamento.HasValue) ? refModoPagamento.Value.ToString() : "");
                 // Arguments follow the constructor's parameter order exactly, so reordering either
                 // side silently swaps fields. ID, CondPag, filial and Modulo are empty, DataLiq is
                 // MinValue, and ValorDesconto and TotalIva are zero. UPD fills
@@ -234,7 +234,7 @@ namespace Faturacao.ExternalServices.Domain
                                         DateTime.MinValue,
                                         this.Total.Value,
                                         (double)0,
-                                        modB,
+                                        modoPag,
                                         "",
                                         this.SiglaSerie,
                                         (double)0,

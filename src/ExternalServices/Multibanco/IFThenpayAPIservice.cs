@@ -230,8 +230,7 @@ namespace Faturacao.ExternalServices.Multibanco
                     var refPart1 = new string(refer.Take(3).ToArray());
                     var refPart2 = new string(refer.Skip(3).Take(3).ToArray());
                     var refPart3 = new string(refer.Skip(6).Take(3).ToArray());
-                    var ppp = string.Join(" ", refPart1, refPart2, refPart3);
-                    pagMb.Referencia = ppp;
+                    pagMb.Referencia = string.Join(" ", refPart1, refPart2, refPart3);
                 }
             }
             var lstRefs = lstPagamentosMb.Select(x => x.Referencia);
@@ -255,11 +254,11 @@ namespace Faturacao.ExternalServices.Multibanco
             // No matching documents means nothing to issue receipts for.
             if (lstIdDoc.Count == 0) return lst;
             var wsDoc = new WsFaturacaoDocumentosV2(acesso);
-            DateTime threweenDate = new DateTime(DateTime.Now.Year, 12, 31);
+            DateTime dataFim = new DateTime(DateTime.Now.Year, 12, 31);
             var tiposDocsFatura = acesso.GetTiposDocsFaturas();
             // A wide date window, from 2000 to the end of the current year, so that the document
             // ID list alone restricts the search.
-            var filter = new DadosFiltro(new List<string>(), new DateTime(2000, 1, 1), threweenDate, true,
+            var filter = new DadosFiltro(new List<string>(), new DateTime(2000, 1, 1), dataFim, true,
                 tiposDocsFatura.ToList(), lstIdDoc, DadosFiltro.DataPesquisa.DataDoc);
             string msgErro = "";
             List<DocumentosHistorico> lstDocsFatura = wsDoc.GetDocumentosHistorico(ref msgErro, filter);

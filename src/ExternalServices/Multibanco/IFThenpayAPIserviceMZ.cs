@@ -193,9 +193,9 @@ namespace Faturacao.ExternalServices.Multibanco
             // The maximum is the count plus one, so the final "Concluido" step fills the bar past
             // the last document.
             int n = lst.Count + 1;
-            int ndn = 0;
+            int processados = 0;
             pBar.SetMinMaxProgressBar(0, n);
-            pBar.ReportProgress(ndn, "", "Carregar dados...");
+            pBar.ReportProgress(processados, "", "Carregar dados...");
             foreach (var d in lst)
             {
                 // The document's Entidade is passed as the process argument, not as the reference
@@ -203,8 +203,8 @@ namespace Faturacao.ExternalServices.Multibanco
                 var ans = this.CriarReferencia(d.DataDoc, d.Iddoc, d.Serie, d.ValorTotal, d.NumDoc, d.TipoDoc, utilizadorLog, default(decimal?), d.Entidade);
                 if (!ans.Success) res.Add(ans.Message);
 
-                ndn++;
-                pBar.ReportProgress(ndn, "", "Processados " + ndn + " de " + lst.Count);
+                processados++;
+                pBar.ReportProgress(processados, "", "Processados " + processados + " de " + lst.Count);
 
             }
             pBar.ReportProgress(n, "", "Concluido");

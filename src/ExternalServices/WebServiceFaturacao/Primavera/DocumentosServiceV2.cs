@@ -2773,9 +2773,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
         public APIResponse<bool> DocumentoExportadoSAFT(string IdDoc)
         {
-            string reqGsol = "api/Primavera/Documentosv2/SAFT/DocumentoExportado/" + IdDoc;
-
-            WsService apiServerEstagio = new WsService(DadosAcesso, reqGsol);
+            WsService apiServerEstagio = new WsService(DadosAcesso, "api/Primavera/Documentosv2/SAFT/DocumentoExportado/" + IdDoc);
 
             var responseObj = apiServerEstagio.GET_Geral<bool>();
 
@@ -2785,9 +2783,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         public APIResponse<string> DataTipoDocumentoAUL(string TipoDoc)
         {
             // The double slash is part of the route as it is sent.
-            string reqGsol = "api/Primavera/Documentosv4/Vendas/TipoAutoLiquidacao//" + TipoDoc;
-
-            WsService apiServerEstagio = new WsService(DadosAcesso, reqGsol);
+            WsService apiServerEstagio = new WsService(DadosAcesso, "api/Primavera/Documentosv4/Vendas/TipoAutoLiquidacao//" + TipoDoc);
 
             var responseObj = apiServerEstagio.GET_Geral<string>();
 
