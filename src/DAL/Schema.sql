@@ -7,7 +7,7 @@
 -- ===================== Part 1: OrmLite models =====================
 
 -- Agendas: src/DBASE/Models/Agenda; used by src/DBASE/Services/Agendas/AgendaService.cs (also its SQL),
--- src/Services/FaturacaoService.5.cs (SQL)
+-- src/Services/FaturacaoService.DocumentosEMBway.cs (SQL)
 CREATE TABLE FATURACAO_Agenda (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     CreatedBy TEXT,
@@ -143,7 +143,7 @@ CREATE TABLE FATURACAO_TipoTaxaDesconto (
 );
 
 -- Documents: src/DBASE/Models/Documentos; used by src/DBASE/Services/Documentos/*.cs,
--- src/DBASE/AtualizacoesService.cs (SQL), src/Services/FaturacaoService.5.cs (SQL)
+-- src/DBASE/AtualizacoesService.cs (SQL), src/Services/FaturacaoService.DocumentosEMBway.cs (SQL)
 CREATE TABLE FATURACAO_DocumentoDeVenda (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     CreatedBy TEXT,
@@ -422,7 +422,7 @@ CREATE TABLE LogFat (
 -- ===================== Part 2: host tables named by the given SQL =====================
 
 -- Student records: src/API/V1/ResponsaveisFinanceiros.cs, src/DBASE/Services/Agendas/AgendaService.cs,
--- src/DBASE/Services/Cliente/ClienteService.cs, src/Services/FaturacaoService.5.cs
+-- src/DBASE/Services/Cliente/ClienteService.cs, src/Services/FaturacaoService.DocumentosEMBway.cs
 CREATE TABLE I_IdentAluno (
     PK_IdentAluno INTEGER PRIMARY KEY AUTOINCREMENT,
     NOME TEXT,
@@ -466,7 +466,7 @@ CREATE TABLE d_EncarregadoEducacao (
     residencia TEXT
 );
 
--- Notifications: src/Services/FaturacaoService.5.cs (RegistaMensagemNotificacao)
+-- Notifications: src/Services/FaturacaoService.DocumentosEMBway.cs (RegistaMensagemNotificacao)
 CREATE TABLE D_Mensagens (
     Remetente TEXT,
     Destinatario TEXT,
@@ -497,7 +497,7 @@ CREATE TABLE D_LigacaoUtilizadorProfessor (
 );
 
 -- Users, their names, profiles and applications: src/Services/PermissoesService.cs,
--- src/Services/FaturacaoService.5.cs
+-- src/Services/FaturacaoService.DocumentosEMBway.cs
 CREATE TABLE utilizador (
     PK_Utilizador INTEGER PRIMARY KEY AUTOINCREMENT,
     Login TEXT,

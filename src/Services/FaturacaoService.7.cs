@@ -1,6 +1,0 @@
-namespace Faturacao.Services
-{
-    public partial class FaturacaoService
-    {
-    }
-}
