@@ -43,13 +43,13 @@ namespace Faturacao.Example
                 Properties.Settings.Default["UrlAcessoPrimavera"] = servico.Url;
                 Properties.Settings.Default["UrlAcessoSIGE"] = servico.Url;
 
-                // job 2: access settings saved and read back (the default document types are added on the first read)
+                // access settings saved and read back (the default document types are added on the first read)
                 acessos.Save(new AcessoServico(0, Nif, Secret, servico.Url, false, false) { EmailEscola = "secretaria@escola.example" });
                 var acesso = acessos.Get(1);
                 Console.WriteLine("Acesso 1: NIF " + acesso.Nif + ", " + acesso.WsUrl + ", " + acesso.TipoDocs.Count + " tipos de documento ("
                     + string.Join(" ", acesso.TipoDocs.ConvertAll(t => t.CodTipoDoc)) + ")");
 
-                // job 4: a family and a subfamily, first in the invoicing service, then locally
+                // a family and a subfamily, first in the invoicing service, then locally
                 var familias = new FamiliasService(cnn);
                 string erro = familias.GravaFamilia(new Familias { Familia = "PROP", Descricao = "Propinas" })
                     + familias.GravaSubFamilia(new SubFamilias { Familia = "PROP", SubFamilia = "MENS", Descricao = "Mensalidades" });
@@ -57,7 +57,7 @@ namespace Faturacao.Example
                     + "; subfamílias de PROP: " + string.Join(", ", familias.GetSubFamilias("PROP").ConvertAll(s => s.SubFamilia + " " + s.Descricao))
                     + (erro == "" ? "" : " (erro: " + erro + ")"));
 
-                // job 3: a product saved, read back by reference, pushed to the ERP
+                // a product saved, read back by reference, pushed to the ERP
                 var artigos = new ArtigosServicos(cnn);
                 int idProduto = artigos.Save(new Artigos { Referencia = "MENS", Descricao = "Mensalidade", Preco = 120, Familia = "PROP", SubFamilia = "MENS" });
                 var produto = artigos.Get("MENS");
@@ -66,7 +66,7 @@ namespace Faturacao.Example
                 Console.WriteLine("Produto " + produto.Id + ": " + produto.Referencia + " " + produto.Descricao + " " + produto.Preco + " EUR; no ERP: "
                     + (recusas.Count == 0 ? noErp.Referencia + " " + noErp.Descricao + " " + noErp.Preco + " EUR" : string.Join("; ", recusas)));
 
-                // job 5: a payment plan with the product, read back
+                // a payment plan with the product, read back
                 var planos = new PlanosDePagamento(cnn);
                 int idPlano = planos.Save(new PlanoPagamento(0, "Plano 2024/25", 2024, new List<LinhasPlano>
                     { new LinhasPlano { IdProduto = idProduto, Descricao = "Mensalidade de setembro", Valor = 120, DataFaturacaoEsperada = new DateTime(2024, 9, 1) } }));

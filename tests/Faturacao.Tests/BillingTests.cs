@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Faturacao.Tests
 {
-    /// <summary>Billing agendas, the sales documents made from them, current accounts (issue 8, jobs 1-3).</summary>
+    /// <summary>Billing agendas, the sales documents made from them, current accounts.</summary>
     public class BillingTests
     {
         static readonly DateTime Out = new DateTime(2024, 10, 1), Nov = new DateTime(2024, 11, 1);
