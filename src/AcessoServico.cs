@@ -78,7 +78,7 @@ namespace Faturacao
         public static string CheckMail(string CnnIdent, string Email)
         {
             Faturacao.API.V1.AcessoAoServico acesso = new API.V1.AcessoAoServico(CnnIdent);
-            var item = acesso.Get(1);
+            var item = acesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             if (item == null)
             {
@@ -104,7 +104,7 @@ namespace Faturacao
         public static string GetMail(string CnnIdent)
         {
             Faturacao.API.V1.AcessoAoServico acesso = new API.V1.AcessoAoServico(CnnIdent);
-            var item = acesso.Get(1);
+            var item = acesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             return item.EmailEscola;
         }
@@ -114,7 +114,7 @@ namespace Faturacao
         public static string GetAssuntoDacumentosDeVenda(string CnnIdent)
         {
             Faturacao.API.V1.AcessoAoServico acesso = new API.V1.AcessoAoServico(CnnIdent);
-            var item = acesso.Get(1);
+            var item = acesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             return item.AssuntoDocsVenda;
         }
@@ -124,7 +124,7 @@ namespace Faturacao
         public static string GetAssuntoDacumentosContaCorrente(string CnnIdent)
         {
             Faturacao.API.V1.AcessoAoServico acesso = new API.V1.AcessoAoServico(CnnIdent);
-            var item = acesso.Get(1);
+            var item = acesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             return item.AssuntoContaCorrente;
         }

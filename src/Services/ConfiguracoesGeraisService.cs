@@ -21,7 +21,7 @@ namespace Faturacao.Services
             this.CnnIdent = cnnIdent;
             APIConfiguracoesGerais = new APIConfiguracoesGerais(CnnIdent);
             ApiAcesso = new AcessoAoServico(CnnIdent);
-            DadosAcesso = ApiAcesso.Get(1);
+            DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             if (DadosAcesso == null)
                 DadosAcesso = new AcessoServico(0, "", "", "", false, false);
             if (DadosAcesso.WsUrl == null)

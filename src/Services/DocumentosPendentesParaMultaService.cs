@@ -29,7 +29,7 @@ namespace Faturacao.Services
 
             ApiAcesso = new AcessoAoServico(CnnIdent);
             // Service access data is always read from the record with id 1.
-            DadosAcesso = ApiAcesso.Get(1);
+            DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Faturacao.Services
         {
             logAPi = new APIFacLog(CnnIdent);
             ApiAcesso = new Faturacao.API.V1.AcessoAoServico(CnnIdent);
-            DadosAcesso = ApiAcesso.Get(1);
+            DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             if (DadosAcesso == null)
                 DadosAcesso = new AcessoServico(0, "", "", "", false, false);
             // Normalises a null WsUrl to an empty string so later string operations on it do not

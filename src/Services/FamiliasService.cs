@@ -37,7 +37,7 @@ namespace Faturacao.Services
             // The access data is read with key 1 for this company, and the remote service is built
             // from it. Both happen in the constructor, so a failure here stops the object from
             // being created.
-            this.DadosAcesso = ApiAcesso.Get(1);
+            this.DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             this.apifamilias = new API.V2.APIFamilias(this.CnnIdent);
             this.Servico = new Faturacao.ExternalServices.WebServiceFaturacao.Familias.WsFamiliasService(DadosAcesso);
         }

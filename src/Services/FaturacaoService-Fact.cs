@@ -21,7 +21,7 @@ namespace Faturacao.Services
         {
             #region Get Dados Acesso
             var dadosAcesso = new AcessoAoServico(cnnIdent);
-            AcessoServico Ac = dadosAcesso.Get(1);
+            AcessoServico Ac = dadosAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             #endregion
             HashSet<string> hstTipoDocRecibo = Ac.GetTiposDocs(new List<TipoDoc>() { TipoDoc.Recibo, TipoDoc.AutoLiquidacao, TipoDoc.PagamentoCliente });
             // "NCL" is printed through the receipt path as well, alongside the configured receipt,
@@ -50,7 +50,7 @@ namespace Faturacao.Services
 
             #region Get Dados Acesso
             AcessoAoServico dadosAcesso = new(cnnIdent);
-            AcessoServico ac = dadosAcesso.Get(1);
+            AcessoServico ac = dadosAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             #endregion
             if (ac == null) return ls_Codigos_Clientes;
 
@@ -95,7 +95,7 @@ namespace Faturacao.Services
         {
             #region Get Dados Acesso
             AcessoAoServico dadosAcesso = new(cnnIdent);
-            AcessoServico ac = dadosAcesso.Get(1);
+            AcessoServico ac = dadosAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             #endregion
             if (!ac.TemDadosAcesso()) return new APIResponse<List<ContaCorrenteEstruturada>> { Success = false, Message = "Sem dados de acesso" };
             // An empty or "0" NIF is treated as a client with no movements, returning success with
@@ -195,7 +195,7 @@ namespace Faturacao.Services
 
             var dadosPP = new PlanosDePagamento(CnnIdent);
             AcessoAoServico dadosA = new(CnnIdent);
-            AcessoServico ac = dadosA.Get(1);
+            AcessoServico ac = dadosA.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             HashSet<string> infoTipos = ac.GetTiposDocs(new List<TipoDoc>() { TipoDoc.Fatura });
             List<int> idsPlanosEmAgenda = agService.GetIdsPlanoEmAgendas(lstIdsAgendas);
             List<PlanoPagamento> lstPlanos = dadosPP.GetPorIds(idsPlanosEmAgenda);
@@ -251,7 +251,7 @@ namespace Faturacao.Services
         public string SeriesDoTipo(string CnnIdent, string tipoDoc)
         {
             var dadosA = new AcessoAoServico(CnnIdent);
-            AcessoServico ac = dadosA.Get(1);
+            AcessoServico ac = dadosA.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             string serieDefeito = GetSeriePorDefeito(ac, tipoDoc);
             return serieDefeito;
@@ -288,7 +288,7 @@ namespace Faturacao.Services
 
             #region Get Dados Acesso
             AcessoAoServico dadosA = new(CnnIdent);
-            AcessoServico ac = dadosA.Get(1);
+            AcessoServico ac = dadosA.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             AgendaService agService = new();
 
             HashSet<string> hs_TiposDocsFaturas = ac.GetTiposDocsFaturas();

@@ -33,7 +33,7 @@ namespace Faturacao.Services
             var cnn = new AcessoAoServico(CnnIdent);
             // If no access record is found, an AcessoServico(0) is used in its place, so the rest
             // of the method always has an object to call.
-            var dadosAcesso = cnn.Get(1);
+            var dadosAcesso = cnn.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             if (dadosAcesso == null)
                 dadosAcesso = new AcessoServico(0);
             var wsDoc = new WsFaturacaoDocumentosV2(dadosAcesso);

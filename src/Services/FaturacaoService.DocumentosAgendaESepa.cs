@@ -38,7 +38,7 @@ namespace Faturacao.Services
 
             var TipoDoc = TipoDocumento;
             var DbAcesso = new AcessoAoServico(CnnIdent);
-            var Acesso = DbAcesso.Get(1);
+            var Acesso = DbAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             var TiposDocs = Acesso.GetTiposDocsFaturas();
             var Serie = GetSeriePorDefeito(Acesso, TipoDocumento);
             var DbAgendaService = new AgendaService();

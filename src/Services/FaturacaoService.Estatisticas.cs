@@ -33,7 +33,7 @@ namespace Faturacao.Services
             var acessoAoServico = new Faturacao.API.V1.AcessoAoServico(strLigacao);
             // The access configuration with id 1 supplies the web service credentials and the list
             // of document types.
-            var acesso = acessoAoServico.Get(1);
+            var acesso = acessoAoServico.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             if (acesso == null)
                 return new List<EstatisticaVendas>();
 

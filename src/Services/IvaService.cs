@@ -130,7 +130,7 @@ namespace Faturacao.Services
         public List<CodigosIVA> GetListaTaxaIva(string CnnIdent)
         {
             AcessoAoServico ServicoDoc = new AcessoAoServico(CnnIdent);
-            AcessoServico Srv = ServicoDoc.Get(1);
+            AcessoServico Srv = ServicoDoc.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             WsFaturacaoDocumentosV2 Documentos = new WsFaturacaoDocumentosV2(Srv);
             

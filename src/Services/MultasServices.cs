@@ -27,7 +27,7 @@ namespace Faturacao.Services
             APIMultas = new APIMultas( CnnIdent );
             ApiAcesso = new AcessoAoServico( CnnIdent );
             
-            DadosAcesso = ApiAcesso.Get(1);
+            DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
             if (DadosAcesso == null)
                 DadosAcesso = new AcessoServico( 0, "", "", "", false, false );
 

@@ -33,7 +33,7 @@ namespace Faturacao.Services
             CnnIdent = cnnIdent;
             APIPermissoes = new APIPermissoes(CnnIdent);
             ApiAcesso = new API.V1.AcessoAoServico(CnnIdent);
-            DadosAcesso = ApiAcesso.Get(1);
+            DadosAcesso = ApiAcesso.Get((int)TipoUtilizadorSite.FaturacaoGeral);
 
             if (DadosAcesso == null)
                 DadosAcesso = new AcessoServico(0, "", "", "", false, false);
