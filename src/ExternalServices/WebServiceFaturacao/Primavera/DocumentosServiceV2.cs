@@ -26,6 +26,18 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
         private static readonly object LockValorPendente = new object();
 
+        private static void LimpaCacheValorPendente()
+        {
+            lock (LockValorPendente)
+            {
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
+            }
+        }
+
         private string ChaveCache(string idDoc)
         {
             return DadosAcesso.WsUrl + "|" + DadosAcesso.Nif + "|" + idDoc;
@@ -1054,14 +1066,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             // Creating a receipt changes pending amounts. The shared pending-value cache is
             // therefore dropped, and the next ValorPendente call queries the server again.
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
             var request = new RestRequest("api/Primavera/Documentosv2/Recibos/", Method.POST);
@@ -1522,14 +1527,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             // Cancelling changes pending amounts, so the shared cache is dropped before the call.
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
             var req = "api/Primavera/Documentosv2/Recibos/Anular";
@@ -1566,14 +1564,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         {
             // The cache is dropped for the same reason as when cancelling. The request object
             // built here is not used; WsService performs the POST.
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
             var req = "api/Primavera/Documentosv2/Recibos/estornar";
             RestRequest request = new RestRequest(req, Method.POST);
@@ -1594,14 +1585,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return false;
             }
 
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
             RestClient apiServerEstagio = new RestClient(DadosAcesso.WsUrl);
             var request = new RestRequest("api/Primavera/Documentosv2/Documentos/Anula", Method.POST);

@@ -39,6 +39,18 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
         private static readonly object LockValorPendente = new object();
 
+        private static void LimpaCacheValorPendente()
+        {
+            lock (LockValorPendente)
+            {
+                if (DicIdDocValorPendente != null)
+                {
+                    DicIdDocValorPendente.Clear();
+                    DicIdDocValorPendente = null;
+                }
+            }
+        }
+
         private string ChaveCache(string idDoc)
         {
             return _dadosAcesso.WsUrl + "|" + _dadosAcesso.Nif + "|" + idDoc;
@@ -696,14 +708,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             // The pending-amounts cache is dropped before the receipt is posted, because the
             // receipt changes what the listed documents still owe. The next call to ValorPendente
             // then refetches those amounts.
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
 
             // Payment notes are posted to the refund endpoint, and every other receipt type to the
@@ -980,14 +985,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
         public APIResponse<Documento> EstornarRecibo(DocumentoLiquidacao Doc)
         {
-            lock (LockValorPendente)
-            {
-                if (DicIdDocValorPendente != null)
-                {
-                    DicIdDocValorPendente.Clear();
-                    DicIdDocValorPendente = null;
-                }
-            }
+            LimpaCacheValorPendente();
 
             APIResponse<Documento> retornoAPI = new APIResponse<Documento>();
             return retornoAPI;
