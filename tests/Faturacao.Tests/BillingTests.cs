@@ -211,6 +211,8 @@ namespace Faturacao.Tests
             var linhas = new AgendaService().GetLinhasAgendas(ag.ID);
             Assert.Equal(new[] { 111.3, 111.3, 25.38, 74.2, 74.2, 16.92 }, linhas.OrderBy(l => l.IdResponsavel).ThenBy(l => l.DataFaturacaoEsperada).Select(l => l.Valor));
             Assert.Equal(413.30, Math.Round(linhas.Sum(l => l.Valor), 2));
+            // a plan that no longer exists, for a student with no agenda that year
+            Assert.Null(new AgendaService().AplicarPlano(999999, 8502, 2025, new DateTime(2025, 9, 1), "218502009", false, false, TestHost.Cnn, "t"));
         }
 
         [Fact]
@@ -221,10 +223,16 @@ namespace Faturacao.Tests
             var ag = new Agenda(0, 2024, 8401, "218401009");
             var linha = Linha(1, 7, Out, 0);
             linha.LinhaGuid = Guid.NewGuid().ToString();
-            srv.SaveAgenda(ag, new List<LinhaAgenda> { linha }, "t");
+            // a request the service did turn into a document, of a type not recovered onto lines, keeps its guid
+            var nc = new Documento { TipoDocumento = "NC", Serie = "A", DataDoc = Out, DocGuid = Guid.NewGuid().ToString(), Cliente = new DadosCliente { Nif = ag.NIF, NIFFaturacao = ag.NIF, Nome = "Eva" } };
+            nc.LinhasDoc.Add(new LinhasDocumento("P1", "Propina", 100, 0, 0, 1, true, 100));
+            Assert.True(new WsFaturacaoDocumentosV2(ac).CriaDocumento(nc, TestHost.Cnn, "t").Success);
+            var feita = Linha(1, 8, Out, 0);
+            feita.LinhaGuid = nc.DocGuid;
+            srv.SaveAgenda(ag, new List<LinhaAgenda> { linha, feita }, "t");
 
             Assert.Empty(srv.VerificaRecuperaDocumentos(new List<Agenda> { ag }, TestHost.Cnn, ac, false, "t"));
-            Assert.Equal("", Assert.Single(srv.GetLinhasAgendas(ag.ID)).LinhaGuid);
+            Assert.Equal(new[] { "", nc.DocGuid }, srv.GetLinhasAgendas(ag.ID).OrderBy(l => l.IdProduto).Select(l => l.LinhaGuid));
         }
 
         [Fact]

@@ -896,6 +896,7 @@ namespace Faturacao.DBASE.Services.Agendas
                 {
                     Ag = AplicarPlano(Plano, Ag, LstRespAluno, IdAluno, AnoLetivo, DataInicial, Nif, removerPlano, forceApply, CnnStrIdent, Utilizador);
                 }
+                if (Ag == null) return null;
 
                 var LstLinhasAgenda = GetLinhasAgendas(Ag.ID);
                 var LstLinhasSemId = LstLinhasAgenda.Where(x => x.IdPlano == 0 && string.IsNullOrEmpty(x.IDdoc) && string.IsNullOrEmpty(x.LinhaGuid)).ToList();
@@ -1351,10 +1352,11 @@ namespace Faturacao.DBASE.Services.Agendas
 
                 CorrigeListaGuidsSemDocumento(guidsCorrigir, LinhasAgenda);
                 // After recovery, every line still holding a LinhaGuid but no IDdoc has its guid
-                // cleared. This includes lines skipped above because their document type was not
-                // expected or their history record was not loaded, so all of them become billable
-                // again.
-                var ls = LinhasAgenda.FindAll(x => !string.IsNullOrEmpty(x.LinhaGuid) && string.IsNullOrEmpty(x.IDdoc));
+                // cleared, unless the service reports a document made from it: lines skipped above
+                // because their document type was not expected or their history record was not
+                // loaded keep their guid, so they are not billed again.
+                var ls = LinhasAgenda.FindAll(x => !string.IsNullOrEmpty(x.LinhaGuid) && string.IsNullOrEmpty(x.IDdoc) &&
+                                                   !LProcessados.Exists(p => p.LinhaAgGuid == x.LinhaGuid && !string.IsNullOrEmpty(p.IDdoc)));
                 foreach (var l in ls)
                 {
                     l.LinhaGuid = "";
