@@ -210,11 +210,9 @@ namespace Faturacao.Services
         /// </summary>
         private List<Funcionario> GetFuncionarios()
         {
-            // Both lookups run before the empty connection check, so the teacher query still runs
-            // on CnnIdent and an empty CnnUtilizadores is handed to the administrative query.
+            if (string.IsNullOrWhiteSpace(CnnUtilizadores)) return new List<Funcionario>();
             var ids_sao_docentes = new HashSet<int>(GetDocentes());
             var idsPessoalAdministrativo = GetIdsUtilzPerfilPessoalAdministrativo();
-            if (string.IsNullOrWhiteSpace(CnnUtilizadores)) return new List<Funcionario>();
 
             var strSql = @"select distinct u.PK_Utilizador AS 'PK_Funcionario', nu.Nome,pda.Nome AS NomePerfil
                          from utilizador u 

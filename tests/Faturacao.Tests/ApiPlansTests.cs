@@ -166,6 +166,7 @@ namespace Faturacao.Tests
         {
             var users = Utilizadores((5, "Admin", "", new[] { "Secretaria" }), (71, "Ana", "", new[] { "Secretaria" }),
                 (72, "Bruno", "", new[] { "Docente" }), (73, "Carla", "", new[] { "Docente", "Pessoal Administrativo" }));
+            Assert.Empty(new PermissoesService(TestHost.Cnn, "").GetAllPessoalConfiguracoes());
             var srv = new PermissoesService(TestHost.Cnn, users);
             srv.DeleteAll();
             var todos = srv.GetAllPessoalConfiguracoes();
