@@ -178,7 +178,7 @@ namespace Stubs.Gateways
             string erro = "Chave inválida";
             var r = string.IsNullOrEmpty((string)b["chave"]) ? null : Emite("Eupago", EntidadeEupago, "1", (decimal)b["valor"], (string)b["idExterna"], out erro);
             if (r == null)
-                Json(ctx, 400, new { sucesso = false, estado = -1, resposta = erro });
+                Json(ctx, 200, new { sucesso = false, estado = -1, resposta = erro });
             else
                 Json(ctx, 200, new { sucesso = true, estado = 0, resposta = "OK", referencia = r.Referencia, valor = Dinheiro(r.Valor), entidade = r.Entidade });
         }

@@ -129,6 +129,12 @@ namespace Faturacao.Tests
             var eupago = Ativa(new EupagoConfig { ClientId = "escola", ClientSecret = "s", Entidade = "11249" });
             Assert.IsType<EupagoService>(eupago);
             Assert.False(eupago.ConfiguracaoValida());
+            // the gateway refuses the missing key with its success flag false: no reference is kept
+            var recusada = eupago.CriarReferencia(DateTime.Today, "EUP-1", "A", 10, 1, "FA", "ana", null, "");
+            Assert.Equal((false, "Chave inválida"), (recusada.Success, recusada.Message));
+            Assert.Null(new ReferenciasDocService().DaInfoReferenciaMBDoDocumento("EUP-1"));
+            var docs = new List<DocumentosHistorico> { new DocumentosHistorico { Iddoc = "EUP-2", Serie = "A", ValorTotal = 10, NumDoc = 2, TipoDoc = "FA", DataDoc = DateTime.Today } };
+            Assert.Equal(new[] { "Chave inválida" }, eupago.CriaReferencias(docs, "ana", new ProgressReporter()).Dados);
             Assert.Empty(eupago.GetListaPagamentosParaRecibo(DateTime.Today, DateTime.Today, Acesso()));
             Assert.False(Ativa(new IFTHENPAYConfigNew { Entidade = "11604", Subentidade = "999" }).ConfiguracaoValida());
 

@@ -182,10 +182,9 @@ namespace Faturacao.ExternalServices.Multibanco
 
 
             var responseInternal = client.Execute<ResponseReferencia>(request);
-            // On a non-OK HTTP status, responseStr is returned as freshly constructed, without
-            // SetValores being called. Callers must not read a success flag into it beyond that
-            // default.
-            if (responseInternal.StatusCode == System.Net.HttpStatusCode.OK)
+            // On a non-OK HTTP status, or a reply whose sucesso is false, nothing is saved and
+            // responseStr is returned with Success false and the gateway's answer as Message.
+            if (responseInternal.StatusCode == System.Net.HttpStatusCode.OK && responseInternal.Data?.sucesso == true)
             {
                 try
                 {
@@ -207,6 +206,7 @@ namespace Faturacao.ExternalServices.Multibanco
             }
             else
             {
+                responseStr.Message = responseInternal.Data?.resposta ?? "";
                 return responseStr;
             }
         }
@@ -370,15 +370,16 @@ namespace Faturacao.ExternalServices.Multibanco
                 string docId = docHis.Iddoc;
                 var valorDoc = docHis.ValorTotal;
                 
-                // The result of each creation is discarded, so a failure for one document does not
-                // stop the loop.
-                CriarReferencia(docHis.DataDoc,
+                // A failure for one document does not stop the loop; its message is listed.
+                var ret = CriarReferencia(docHis.DataDoc,
                                 docId,
                                 docHis.Serie,
                                 valorDoc,
                                 docHis.NumDoc,
                                 docHis.TipoDoc,
                                 utilizadorLog);
+                if (!ret.Success)
+                    mResult.Add(ret.Message);
 
                 numItemProcessado++;
                 pBar.ReportProgress(numItemProcessado, "", "Processados " + numItemProcessado + " de " + lst.Count);
@@ -386,7 +387,7 @@ namespace Faturacao.ExternalServices.Multibanco
 
             pBar.ReportProgress(totalItems, "", "Concluido");
 
-            // mResult is never filled, so this always reports success with an empty list.
+            // Success only when no creation failed.
             return new APIResponse<List<string>>(mResult, mResult.Count == 0 ? true : false, "", "", HttpStatusCode.OK);
         }
 
