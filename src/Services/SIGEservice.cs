@@ -154,8 +154,6 @@ namespace Faturacao.Services
 
                         bool multa = false;
                         XmlElement multaRaw = item["IsMulta"];
-                        // Without an IsMulta element the row is never a penalty, even when the
-                        // rule below would apply.
                         if (multaRaw != null)
                         {
                             string m = item["IsMulta"].InnerText;
@@ -165,16 +163,16 @@ namespace Faturacao.Services
                                 if (m == "TRUE")
                                     multa = true;
                             }
+                        }
 
-                            // When consumed meals are billed, a meal eaten without a booking is
-                            // treated as a penalty whatever IsMulta says.
-                            if (acesso.SincRefeiMarcadasSIGE == false) {
-                                if (marcadas == 0 && consumidas > 0) // é multa caso seja 
-                                {
-                                    multa = true;
-                                }
-                                
+                        // When consumed meals are billed, a meal eaten without a booking is
+                        // treated as a penalty whatever IsMulta says, or when it is absent.
+                        if (acesso.SincRefeiMarcadasSIGE == false) {
+                            if (marcadas == 0 && consumidas > 0) // é multa caso seja 
+                            {
+                                multa = true;
                             }
+                                
                         }
 
                         

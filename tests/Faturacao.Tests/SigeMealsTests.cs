@@ -16,7 +16,7 @@ namespace Faturacao.Tests
                 new SigeSoapServer.TotalRefeicao { Data = new DateTime(2024, mes, dia), Processo = proc, RefeitorioID = refeitorio, Consumidas = consumidas, Marcadas = marcadas, IsMulta = multa };
             return new SigeSoapServer("sigeuser", password, "<SIGE_SALT>",
                 new[] { new SigeSoapServer.Refeitorio { ID = 1, Nome = "Almoço" }, new SigeSoapServer.Refeitorio { ID = 2, Nome = "Lanche" } },
-                new[] { T(3, 4, 10, 1, 1, 1, false), T(3, 5, 10, 1, 1, 1, false), T(3, 6, 10, 1, 1, 0, false), T(3, 6, 11, 2, 0, 1, null), T(4, 1, 10, 1, 5, 5, false) });
+                new[] { T(3, 4, 10, 1, 1, 1, false), T(3, 5, 10, 1, 1, 1, false), T(3, 6, 10, 1, 1, 0, false), T(3, 6, 11, 2, 0, 1, null), T(3, 7, 12, 1, 1, 0, null), T(4, 1, 10, 1, 5, 5, false) });
         }
 
         static string Linhas(List<ExternalServices.Domain.RefeicoesConsumidas> l) =>
@@ -31,8 +31,8 @@ namespace Faturacao.Tests
                 var r = svc.GetRefeicoesSIGE(2024, 3, null, null, new AcessoServico());
 
                 Assert.True(r.Success);
-                // consumed without booking is a fine; pupil 11 ate nothing; April is out of the month
-                Assert.Equal("10/1/False/2/2 10/1/True/1/0", Linhas(r.Dados));
+                // consumed without booking is a fine, with or without IsMulta; pupil 11 ate nothing; April is out of the month
+                Assert.Equal("10/1/False/2/2 10/1/True/1/0 12/1/True/1/0", Linhas(r.Dados));
                 Assert.Equal(new Dictionary<long, string> { { 1, "Almoço" }, { 2, "Lanche" } }, svc.GetTipoRefeicoes());
             }
         }
