@@ -103,6 +103,9 @@ namespace Faturacao.Tests
             fam.SaveSubFamilias(new SubFamilias { Familia = "PROP", SubFamilia = "MENS", Descricao = "Mensalidades" }, out msg);
             Assert.Contains(fam.GetFamilias(out msg), f => f.Familia == "PROP" && f.Descricao == "Propinas");
             Assert.Contains(fam.GetSubFamilias(out msg), s => s.Familia == "PROP" && s.SubFamilia == "MENS");
+            // SIGE has no IRS sector to file the family under: not saved, and the message says so
+            new FamiliasBase(Acesso(NifSIGE)).SaveFamilias(new Familias { Familia = "PROP", Descricao = "Propinas" }, out msg);
+            Assert.NotEqual("", msg);
 
             var prod = new ProdutosBase(Acesso());
             var r = prod.GuardarProduto(new Artigos { Referencia = "PR/01+", Descricao = "Mensalidade", Preco = 120, Familia = "PROP" });

@@ -47,7 +47,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
         /// <summary>
         /// Every family is saved under the IRS sector returned by GetIDSectorIRSOutros; when that
-        /// lookup fails, it returns without saving and Msg stays empty.
+        /// lookup fails, it returns without saving and Msg says so.
         /// </summary>
         public void SaveFamilias( ExternalServices.Domain.Familias familia, out string Msg )
         {
@@ -55,7 +55,10 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             var IDSectorIRSOutros = GetIDSectorIRSOutros();
             if (IDSectorIRSOutros == null)
+            {
+                Msg = "Não foi possível obter o setor de IRS Outros";
                 return;
+            }
             
             var API = new WsService( _dadosAcesso, @"FaturacaoAPI/Produtos/SaveOrUpdateFamilia" );
             var FamiliaSIGE = familia.ToSIGE();
